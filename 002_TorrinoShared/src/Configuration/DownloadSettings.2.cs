@@ -1,5 +1,4 @@
 using DirectShowLib;
-using Torrino.Shared.Helpers;
 using Torrino.Shared.Logging;
 using Torrino.Shared.Player;
 using System.IO.Ports;

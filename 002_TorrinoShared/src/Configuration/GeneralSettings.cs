@@ -8,7 +8,7 @@ using Torrino.Shared.Logging;
 using Torrino.Shared.Models.Drawing;
 using Torrino.Shared.Web;
 
-using Torrino.Shared.Common.Security;
+using static Torrino.Shared.Common.Security;
 using Torrino.Shared.Common;
 
 namespace Torrino.Shared.Configuration

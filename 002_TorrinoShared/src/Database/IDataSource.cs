@@ -4,6 +4,7 @@ using Torrino.Shared.Player;
 using Torrino.Shared.Player.Trigger;
 using System;
 using System.Collections.Generic;
+using ProfileType = Torrino.Shared.Player.ProfileType;
 
 namespace Torrino.Shared.Database
 {

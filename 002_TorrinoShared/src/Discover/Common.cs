@@ -107,7 +107,8 @@ namespace Torrino.Shared.Discover
         FullInteractive, [EnumMember]
         SuspendedByUserOnPlayer, [EnumMember]
         Offline, [EnumMember]
-        NonInteractivePlaylist
+        NonInteractivePlaylist, [EnumMember]
+        Unattended
     }
 
     [DataContract(Name = "TrackRejectionMessage")]

@@ -1,7 +1,5 @@
 using Torrino.Shared.Logging;
 using Torrino.Shared.Player;
-using Torrino.Shared.UiHelpers;
-using Torrino.Shared.UiObjects.UiModels;
 using Torrino.Shared.Web;
 using Newtonsoft.Json;
 using System;

@@ -7,7 +7,6 @@ using Torrino.Shared.Database;
 using Torrino.Shared.Player.App;
 using static Torrino.Shared.Player.DownloadPlayer;
 using Torrino.Shared.Video;
-using Torrino.Shared.Collections;
 
 namespace DownloadPlayerWindows
 {
@@ -39,7 +38,7 @@ namespace DownloadPlayerWindows
             {
                 // Runs before the engine is built because it may rewrite VideoOutputMode and
                 // CustomFilters on the settings the engine receives.
-                ConfigureDrivers(settings, GeneralSettings.AutoConfigureSound);
+                ConfigureDrivers(settings, DownloadPlayer.GeneralSettings.AutoConfigureSound);
                 // Seeds the cached volume so CheckMasterVolume only pushes a value once the
                 // setting changes.
                 _lastVolume = Settings.MasterVolume;
@@ -318,7 +317,7 @@ namespace DownloadPlayerWindows
                 }
 
                 _comDaemon = new Torrino.Shared.Player.Rs232Daemon();
-                _comDaemon.Start(GeneralSettings.ApplicationPath,Settings);
+                _comDaemon.Start(DownloadPlayer.GeneralSettings.ApplicationPath,Settings);
             }
             catch (Exception ex)
             {
@@ -338,7 +337,7 @@ namespace DownloadPlayerWindows
                 if (_comDaemon == null)
                 {
                     _comDaemon = new Torrino.Shared.Player.Rs232Daemon();
-                    _comDaemon.Start(GeneralSettings.ApplicationPath,Settings);
+                    _comDaemon.Start(DownloadPlayer.GeneralSettings.ApplicationPath,Settings);
                 }
 
                 // Hands over the interrupt text; sending it is left to the daemon.

@@ -5,13 +5,18 @@ namespace Torrino.Shared.Player
     /// <summary>
     /// Orders play items by one sort type for use with List.Sort.
     /// </summary>
-    public class PlayItemSorter : IComparer<PlayItem>
+    public class PlayItemSorter : IComparer<PlayItem>, System.Collections.IComparer
     {
         private PlaylistSortType _sortType;
 
         public PlayItemSorter(PlaylistSortType sort)
         {
             _sortType = sort;
+        }
+
+        public int Compare(object x, object y)
+        {
+            return Compare(x as PlayItem, y as PlayItem);
         }
 
         public int Compare(PlayItem x, PlayItem y)

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Torrino.Shared.Common.Security;
 
 namespace Torrino.Shared.Player
 {
@@ -169,7 +168,7 @@ namespace Torrino.Shared.Player
                StartTimeInSeconds = PlayTimeInSeconds;
                IsVisual = false;
 
-               if (Artist.ToLower() == "ADVERT".ToLower() || BaseMediaType == PlaylistType.Advert)
+               if (Artist.ToLower() == "ADVERT".ToLower() || BaseMediaType == (int)PlaylistType.Advert)
 
                {
                    IsAdvert = true;
@@ -273,7 +272,7 @@ namespace Torrino.Shared.Player
            // The extension is lower-cased and its dot trimmed, so "Clip.MP4" matches "mp4".
            var extension = Path.GetExtension(fileName).ToLower().Trim(Convert.ToChar("."));
 
-           if (BaseMediaType == PlaylistType.Advert) IsAdvert = true;
+           if (BaseMediaType == (int)PlaylistType.Advert) IsAdvert = true;
 
            if (SupportedMedia.Audio.IndexOf(extension) != -1)
            {

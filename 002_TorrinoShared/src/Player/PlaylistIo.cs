@@ -107,7 +107,7 @@ namespace Torrino.Shared.Player
                                 new ZonePlaylist()
                                 {
                                     ProfileId = 0,
-                                    ProfileTypeId = ProfileType.UserPlaylist,
+                                    ProfileTypeId = Discover.ProfileType.UserPlaylist,
                                     PlaylistName = p.PlaylistName,
                                     LastSyncDate = DateTime.UtcNow,
                                     Tracks = new List<string>(),
@@ -117,7 +117,7 @@ namespace Torrino.Shared.Player
                                 new ZonePlaylist()
                                 {
                                     ProfileId = 0,
-                                    ProfileTypeId = ProfileType.UserPlaylist,
+                                    ProfileTypeId = Discover.ProfileType.UserPlaylist,
                                     PlaylistName = p.PlaylistName,
                                     LastSyncDate = DateTime.UtcNow,
                                     Tracks = p.Tracks,
@@ -129,8 +129,8 @@ namespace Torrino.Shared.Player
                     // Handle Favorites
                     var pl = new ZonePlaylist
                     {
-                        ProfileTypeId = ProfileType.UserFavourites,
-                        PlaylistName = ProfileType.UserFavourites.ToString()
+                        ProfileTypeId = Discover.ProfileType.UserFavourites,
+                        PlaylistName = Discover.ProfileType.UserFavourites.ToString()
                     };
 
                     foreach (var i in PlayerFavorites)
@@ -157,8 +157,8 @@ namespace Torrino.Shared.Player
                     // Handle Exceptions
                     var pl2 = new ZonePlaylist
                     {
-                        ProfileTypeId = ProfileType.UserDisabled,
-                        PlaylistName = ProfileType.UserDisabled.ToString()
+                        ProfileTypeId = Discover.ProfileType.UserDisabled,
+                        PlaylistName = Discover.ProfileType.UserDisabled.ToString()
                     };
 
                     foreach (var i in PlayerDisabled)
@@ -185,8 +185,8 @@ namespace Torrino.Shared.Player
                     // Handle Skipped
                     var pl3 = new ZonePlaylist
                     {
-                        ProfileTypeId = ProfileType.UserSkipped,
-                        PlaylistName = ProfileType.UserSkipped.ToString()
+                        ProfileTypeId = Discover.ProfileType.UserSkipped,
+                        PlaylistName = Discover.ProfileType.UserSkipped.ToString()
                     };
 
                     foreach (var i in PlayerSkipped)
@@ -562,13 +562,13 @@ namespace Torrino.Shared.Player
                 {
                     switch (pl.ProfileTypeId)
                     {
-                        case ProfileType.UserFavourites:
+                        case Discover.ProfileType.UserFavourites:
                             SaveExceptionPlaylist(GetChannelExceptionPlaylist(ChannelIndex, MusicExceptionType.Favorites), pl.Tracks, false);
                             break;
-                        case ProfileType.UserDisabled:
+                        case Discover.ProfileType.UserDisabled:
                             SaveExceptionPlaylist(GetChannelExceptionPlaylist(ChannelIndex, MusicExceptionType.Exceptions), pl.Tracks, false);
                             break;
-                        case ProfileType.UserPlaylist:
+                        case Discover.ProfileType.UserPlaylist:
                             SavePlaylist(pl.PlaylistName, pl, false);
                             break;
                         default:

@@ -10,6 +10,8 @@ namespace Torrino.Shared.Player
         UserSelectedProfile = 3,
         User = 1,
         UserProfile = 2,
-        UserEvent = 4
+        UserEvent = 4,
+        PlayAdminProfile = 5,
+        None = -1
     }
 }

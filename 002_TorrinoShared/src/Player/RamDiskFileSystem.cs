@@ -159,7 +159,7 @@ namespace Torrino.Shared.Player
             {
                 LogWriter.WriteLine("RamDisk CacheFile() File: " + destinationFile, LogMode.Verbose, SourceThread.Player);
                 // decrypt audio, video while sending to player
-                if (_decryptFiles.Equals(true) && (mediaTypeId == (int)MediaType.Audio || mediaTypeId == (int)MediaType.Video))
+                if (_decryptFiles.Equals(true) && (mediaTypeId == (int)PlayItemType.Audio || mediaTypeId == (int)PlayItemType.Video))
                 {
                     // Returns so the plain copy below is skipped; every other media type is copied
                     // as stored, even when decryption is on.

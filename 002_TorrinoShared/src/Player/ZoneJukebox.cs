@@ -280,22 +280,22 @@ namespace Torrino.Shared.Player
                 // Interactivity comes only from Enabled; the channelInteractivity value assigned
                 // just above is overwritten.
                 zoneInteractivityLevel = Enabled ? ZoneInteractivityLevel.Unattended : ZoneInteractivityLevel.SuspendedByUserOnPlayer;
-                ProfileType profileType = ProfileType.ProfiledMusic;
+                Discover.ProfileType profileType = Discover.ProfileType.ProfiledMusic;
                 // Override types not listed keep the ProfiledMusic default.
                 switch (overrideProfile)
                 {
                     case ProfileOverrideType.Profile:
-                        profileType = ProfileType.ProfiledMusic;
+                        profileType = Discover.ProfileType.ProfiledMusic;
                         break;
 
                     case ProfileOverrideType.UserProfile:
                     case ProfileOverrideType.UserSelectedProfile:
                     case ProfileOverrideType.UserEvent:
-                        profileType = ProfileType.SpecialEvent;
+                        profileType = Discover.ProfileType.SpecialEvent;
                         break;
 
                     case ProfileOverrideType.User:
-                        profileType = ProfileType.UserPlaylist;
+                        profileType = Discover.ProfileType.UserPlaylist;
                         break;
                 }
 

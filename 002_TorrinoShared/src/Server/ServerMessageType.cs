@@ -7,6 +7,7 @@ namespace Torrino.Shared.Server
     {
         All,
         Playing,
-        Downloading
+        Downloading,
+        None
     }
 }

@@ -754,7 +754,7 @@ namespace Torrino.Shared.Server
                         // means Disabled.
                         switch (Certificate.Validate(Settings.LicenceKey, Settings.MachineKey, Settings.ApplicationPath))
                         {
-                            case CertificateValidateStatus.Valid:
+                            case Certificate.CertificateCodes.Valid:
                                 if (Settings.LicenceStatus != LicenceStatus.Live)
                                 {
                                     LogMessage("The certificate is valid.", LogMode.Information, SourceThread.Server);

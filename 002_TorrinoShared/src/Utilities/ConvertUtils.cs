@@ -1,7 +1,6 @@
 using System;
 
 using Torrino.Shared;
-using Torrino.Shared.Support;
 
 
 

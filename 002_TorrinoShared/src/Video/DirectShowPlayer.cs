@@ -9,8 +9,6 @@ using DirectShowLib;
 using Torrino.Shared.Configuration;
 using Torrino.Shared.Logging;
 using Torrino.Shared.Player;
-using Torrino.Shared.Remote;
-using DownloadPlayerWindows = Torrino.Shared.Player;
 
 // ReSharper disable InconsistentNaming
 
@@ -775,7 +773,7 @@ namespace Torrino.Shared.Video
 
                     LogWriter.WriteLine(channelIndex, "Primary video raising play event.", LogMode.Verbose, SourceThread.MediaPlayer);
 
-                    App.PlayerEventHandler.OnStartSyncVideoPlayback();
+                    Torrino.Shared.Player.App.PlayerEventHandler.OnStartSyncVideoPlayback();
                 }
             }
             catch (Exception ex)
@@ -1487,8 +1485,8 @@ namespace Torrino.Shared.Video
             try
             {
                 LogWriter.WriteLine(channelIndex, "SetGraphBuilder() Creating new instance of IGraphBuilder", LogMode.Verbose, SourceThread.MediaPlayer);
-                // Creates the filter graph manager COM object from its CLSID.
-                _graphBuilder = (IGraphBuilder)Activator.CreateInstance(Type.GetTypeFromCLSID(DirectShowFilterGraph));
+                // Creates the filter graph manager.
+                _graphBuilder = (IGraphBuilder)new FilterGraph();
                 // Count is a per-instance counter of graphs created minus graphs released, used
                 // only in logs.
                 Count++;

@@ -7,11 +7,12 @@ using Torrino.Shared.Configuration;
 using Torrino.Shared.Device;
 using Torrino.Shared.Encryption;
 using Torrino.Shared.Logging;
+using Torrino.Shared.Player.Downloader;
 using Torrino.Shared.Utilities;
 
 namespace Torrino.Shared.Player.App
 {
-    public class SharedDiskUpdate : SharedDownloader
+    public class SharedDiskUpdate : SharedDownloader, IDiskUpdate
     {
         public const string FilePreUpdateScript = "pre-update.sh";
         public const string FilePostUpdateScript = "post-update.sh";

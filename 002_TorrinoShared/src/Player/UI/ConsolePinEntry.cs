@@ -1,6 +1,5 @@
 using Torrino.Shared.Downloader;
 using Torrino.Shared.Encryption;
-using Torrino.Shared.Networking;
 using System;
 
 namespace Torrino.Shared.Player.UI

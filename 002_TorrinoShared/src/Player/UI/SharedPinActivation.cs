@@ -1,6 +1,5 @@
 using Torrino.Shared.Downloader;
 using Torrino.Shared.Logging;
-using Torrino.Shared.Networking;
 using Torrino.Shared.Web.Api;
 using System;
 using System.Text.RegularExpressions;

@@ -4,7 +4,7 @@ using Torrino.Shared.Logging;
 using Torrino.Shared.Models.Web;
 using Torrino.Shared.Web.Interfaces;
 using System.Collections.Generic;
-using Torrino.Shared.Theme;
+using User = Torrino.Shared.Discover.User;
 
 namespace Torrino.Shared.Web.Api
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 
-using Torrino.Shared.Common.Security;
 using Torrino.Shared.Device;
 using Torrino.Shared.Models.Web;
 using Torrino.Shared.Utilities;

@@ -459,7 +459,7 @@ namespace Torrino.Shared.Player.Remote.Internet
         /// Returns an empty string when disconnected or on error. Otherwise it returns the same
         /// JSON that is pushed to the channel's group.
         /// </summary>
-        private string PlayerEventHandler_StatusEvent(object sender, Server.PlayerEventArgs e)
+        private string PlayerEventHandler_StatusEvent(object sender, Torrino.Shared.Server.PlayerEventArgs e)
         {
             try
             {
