@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Diagnostics;
 using System.Threading;
@@ -25,7 +27,7 @@ namespace DownloadPlayer.WatchDog
                     Thread.Sleep(10000); //check every 10 secs, also gives the DownloadPlayer.exe time to start
                     // The name is matched without the ".exe" extension; any process with that name
                     // counts as running.
-                    Process[] process_list = Process.GetProcessesByName("DownloadPlayer"); //Selects the processes named DownloadPlayer
+                    Process[] process_list = ProcessesNamed("DownloadPlayer"); //Selects the processes named DownloadPlayer
 
                     if (process_list.Length < 1)
 					{
@@ -51,6 +53,26 @@ namespace DownloadPlayer.WatchDog
             }
         }
 
+        /// <summary>
+        /// The processes with this name. Mono names the processes it hosts after the runtime
+        /// (mono, mono-sgen), so those whose command line runs name.exe count too.
+        /// </summary>
+        private static Process[] ProcessesNamed(string name)
+        {
+            var found = new List<Process>(Process.GetProcessesByName(name));
+            foreach (Process process in Process.GetProcesses())
+            {
+                try
+                {
+                    if (!process.ProcessName.StartsWith("mono", StringComparison.Ordinal)) continue;
+                    string[] arguments = File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0');
+                    if (arguments.Any(a => Path.GetFileName(a.Replace('\\', '/')) == name + ".exe")) found.Add(process);
+                }
+                catch { }
+            }
+            return found.ToArray();
+        }
+
         public static bool IsOneInstance()
         {
             // Any failure while listing processes returns false, so the watchdog exits as if
@@ -64,11 +86,11 @@ namespace DownloadPlayer.WatchDog
                 Process[] processList = Process.GetProcesses();
 
                 // Check if this process is not the only instance of its own
-				foreach (Process process in processList)
+				foreach (Process process in ProcessesNamed(currentProcess.ProcessName))
 				{
 					// Only the process name is compared, so an unrelated program with the same
 					// name also blocks startup.
-					if (currentProcess.Id != process.Id && currentProcess.ProcessName == process.ProcessName)
+					if (currentProcess.Id != process.Id)
 						return false;
                     else
                         continue;

@@ -48,8 +48,6 @@ namespace DownloadPlayerWindows {
                     LogWriter.WriteLine("Main() DPI " + ex.Message, LogMode.Debug, SourceThread.System);
                 }
             }
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
             WindowsRegistry.UpdatePath(_appPath);
 
             if (DownloadPlayer.ModeRunAsWindowsService || DownloadPlayer.GeneralSettings.RunPlayerAsWindowsService) {
@@ -123,6 +121,8 @@ namespace DownloadPlayerWindows {
         }
 
         private static void RunDesktop() {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
             var loader = new Thread(() => {
                 Start();
                 IsLoaded = true;

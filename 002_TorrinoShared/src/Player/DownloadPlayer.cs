@@ -1468,7 +1468,7 @@ public static class DownloadPlayer
     {
         try
         {
-            Process[] processes = Process.GetProcessesByName("DownloadPlayer.WatchDog");
+            Process[] processes = ProcessUtils.GetProcessesByName("DownloadPlayer.WatchDog");
             // Only one watchdog process is allowed. If one is already running, its process handle
             // is not stored in WatchDog, so StopWatchDog cannot kill it.
             if (processes.Length > 0) return;

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Torrino.Shared.Logging;
 
 namespace Torrino.Shared.Utilities
@@ -28,10 +30,10 @@ namespace Torrino.Shared.Utilities
 				}
 				foreach (var pr in processList) {
 					LogWriter.WriteLine(pr.Id + " " + pr.ProcessName, LogMode.Debug, SourceThread.System);
-					if (current.Id != pr.Id && pr.ProcessName == "mono") {
+					if (current.Id != pr.Id && pr.ProcessName.StartsWith("mono", StringComparison.Ordinal)) {
 						var monoCommandLine = File.ReadAllText("/proc/" + pr.Id + "/cmdline");
 						if (!string.IsNullOrEmpty(monoCommandLine)) {
-							if (monoCommandLine.IndexOf("DownloadPlayer", StringComparison.Ordinal) >= 0) {
+							if (monoCommandLine.IndexOf(current.ProcessName + ".exe", StringComparison.Ordinal) >= 0) {
 								LogWriter.WriteLine("mono " + pr.ProcessName + " found.", LogMode.Information, SourceThread.System);
 								return false;
 							}
@@ -43,6 +45,25 @@ namespace Torrino.Shared.Utilities
 			} catch {
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// The processes of a program by name. Mono names the processes it hosts after the runtime
+		/// (mono, mono-sgen), so those whose command line runs name.exe count too.
+		/// </summary>
+		public static Process[] GetProcessesByName(string name)
+		{
+			var found = new List<Process>(Process.GetProcessesByName(name));
+			foreach (var pr in Process.GetProcesses()) {
+				try {
+					if (!pr.ProcessName.StartsWith("mono", StringComparison.Ordinal)) continue;
+					var arguments = File.ReadAllText("/proc/" + pr.Id + "/cmdline").Split('\0');
+					if (arguments.Any(a => Path.GetFileName(a.Replace('\\', '/')) == name + ".exe")) found.Add(pr);
+				} catch {
+					// A process that ended or can't be read is not counted.
+				}
+			}
+			return found.ToArray();
 		}
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace Torrino.Shared.Web
         public string ApplicationPath { get; set; }
         public string ApiKey { get; set; }
         public HttpHeader AuthHeader { get; set; }
-        public string UrlMain { get; set; } = EndPoints.Networks[1].Value;
+        public string UrlMain { get; set; }
         public string AlternateUrl { get; set; }
         public string AltDownloadUrl { get; set; }
         public string AltPort { get; set; }

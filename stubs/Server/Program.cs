@@ -1,0 +1,148 @@
+// Stand-in for the remote player and content server that the player talks to (the player API
+// under /v7/player/, the Discover API under /v7/discover/, and the download host under /files/).
+// It binds to 127.0.0.1 on the port it is given and serves what the folder it is given holds:
+//
+//   zones.json          the zones ([{ZoneId, ZoneName, ChannelGroupId, HasAudio, HasVideo, ...}]); one audio zone by default
+//   content/<folder>/*  the media: music/ (music), adverts/ (adverts), other folders as visuals
+//   profiles.json       music profiles [{Name, StartTime, Folder}]; one profile of music/ for every day by default
+//   adverts.json        [{File, Timed, Times: ["HH:mm:ss"]}]; every file in adverts/ every 15 minutes by default
+//   interrupts.json     rows of the INTERRUPTS table
+//   settings.json, tickers.json, telemetry.json, rules.json   the answers of those calls ([] or {} by default)
+//   rss/<name>          RSS feeds, at /rss/<name>
+//
+// At start it writes groups/<ChannelGroupId>/data.db and data.db.md5 under the folder. Check-in
+// messages, play logs and distribution statuses are kept and shown under /admin/; POST
+// /admin/commands queues commands for the next check-in. Licensing always refuses: the install-code
+// search and the licence status answer 403. Anything else answers 404. Every request is logged.
+//
+//   dotnet DownloadPlayer.StandInServer.dll --port 5000 --root <folder>
+using System.Collections.Concurrent;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using StandIn.Server;
+
+var port = 5000;
+var root = Directory.GetCurrentDirectory();
+for (var i = 0; i + 1 < args.Length; i++)
+{
+    if (args[i] == "--port") port = int.Parse(args[i + 1]);
+    if (args[i] == "--root") root = Path.GetFullPath(args[i + 1]);
+}
+
+var json = new JsonSerializerOptions { PropertyNamingPolicy = null, WriteIndented = false };
+var zones = Library.Read(root, "zones.json", new List<JsonObject>
+{
+    new() { ["ZoneId"] = 101, ["ZoneName"] = "Zone 1", ["ChannelGroupId"] = 1, ["HasAudio"] = true, ["HasVideo"] = false }
+});
+var lastUpdated = DateTime.UtcNow;
+void BuildGroups()
+{
+    foreach (var group in zones.Select(z => (int)z["ChannelGroupId"]).Distinct()) Library.Build(root, group);
+    lastUpdated = DateTime.UtcNow;
+}
+BuildGroups();
+
+var commands = new ConcurrentQueue<JsonNode>();
+var messages = new ConcurrentQueue<JsonNode>();
+var playLogs = new ConcurrentQueue<JsonNode>();
+var distribution = new ConcurrentQueue<JsonNode>();
+var requests = new ConcurrentQueue<string>();
+
+var builder = WebApplication.CreateBuilder();
+builder.Logging.ClearProviders();
+builder.WebHost.UseUrls("http://127.0.0.1:" + port);
+var app = builder.Build();
+
+app.Use(async (context, next) =>
+{
+    var line = $"{DateTime.Now:HH:mm:ss.fff} {context.Request.Method} {context.Request.Path}{context.Request.QueryString}";
+    await next();
+    line += " -> " + context.Response.StatusCode;
+    requests.Enqueue(line);
+    Console.WriteLine(line);
+});
+
+IResult Json(object value) => Results.Text(JsonSerializer.Serialize(value, json), "application/json");
+IResult FromFile(string file, string fallback) => Results.Text(File.Exists(Path.Combine(root, file)) ? File.ReadAllText(Path.Combine(root, file)) : fallback, "application/json");
+async Task<JsonNode> Body(HttpRequest request) => await JsonNode.ParseAsync(request.Body);
+
+JsonObject Zone(JsonObject zone, int index)
+{
+    var answer = new JsonObject
+    {
+        ["LastUpdated"] = lastUpdated, ["ZoneImageLocation"] = "", ["ZoneName"] = "", ["ChannelGroupId"] = 1, ["ZoneNo"] = index,
+        ["InteractiveUrl"] = "", ["HasAudio"] = true, ["HasVideo"] = false, ["LastDistributionProjectId"] = 1, ["CompletedDistributionProjectId"] = 0, ["ZoneId"] = 100 + index
+    };
+    foreach (var (key, value) in zone) answer[key] = value?.DeepClone();
+    return answer;
+}
+
+// Licensing: always refused.
+app.MapGet("/v7/player/", () => Results.StatusCode(403));
+app.MapGet("/v7/player/{licence}/licencestatus/", () => Results.StatusCode(403));
+
+app.MapGet("/v7/player/{licence}/zone/", () => Json(zones.Select((z, i) => Zone(z, i + 1))));
+app.MapGet("/v7/player/{licence}/zone/{number:int}/", (int number) =>
+    number >= 1 && number <= zones.Count ? Json(Zone(zones[number - 1], number)) : Results.NotFound());
+app.MapGet("/v7/player/{licence}/setting/", () => FromFile("settings.json", "[]"));
+app.MapGet("/v7/player/{licence}/remote/connection/setting/", () => Results.NotFound());
+
+app.MapPost("/v7/player/{licence}/message/", async (HttpRequest request) =>
+{
+    messages.Enqueue(await Body(request));
+    var pending = new JsonArray();
+    while (commands.TryDequeue(out var command)) pending.Add(command);
+    return Json(pending);
+});
+app.MapPost("/v7/player/{licence}/playlog/", async (HttpRequest request) =>
+{
+    playLogs.Enqueue(await Body(request));
+    return Json(true);
+});
+app.MapPut("/v7/player/{licence}/distributionproject/{id:long}/", async (HttpRequest request) =>
+{
+    distribution.Enqueue(await Body(request));
+    return Json(true);
+});
+app.MapGet("/v7/player/{licence}/zone/{zoneId:int}/ticker/", () => FromFile("tickers.json", "[]"));
+app.MapGet("/v7/player/{licence}/zone/{zoneId:int}/telemetry/", () => FromFile("telemetry.json", "{}"));
+app.MapGet("/v7/player/{licence}/zone/{zoneId:int}/advert/content-trigger/", () => FromFile("rules.json", "{}"));
+app.MapGet("/v7/player/{licence}/zone/{zoneId:int}/playlist/track/", () => FromFile("playlists.json", "[]"));
+app.MapPost("/v7/player/{licence}/zone/{zoneId:int}/playlist/track/", async (HttpRequest request) =>
+{
+    var playlists = await Body(request);
+    return Json(playlists?.AsArray().Count ?? 0);
+});
+
+app.MapGet("/files/{**path}", (string path) =>
+{
+    var file = Path.GetFullPath(Path.Combine(root, path));
+    if (!file.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(file)) return Results.NotFound();
+    return Results.File(file, "application/octet-stream");
+});
+app.MapGet("/rss/{name}", (string name) =>
+{
+    var file = Path.Combine(root, "rss", Path.GetFileName(name));
+    return File.Exists(file) ? Results.File(file, "application/rss+xml") : Results.NotFound();
+});
+
+app.MapPost("/admin/commands", async (HttpRequest request) =>
+{
+    var body = await Body(request);
+    foreach (var command in body is JsonArray list ? list.ToList() : new List<JsonNode> { body }) commands.Enqueue(command?.DeepClone());
+    return Results.Ok();
+});
+app.MapPost("/admin/rebuild", () =>
+{
+    BuildGroups();
+    return Results.Ok();
+});
+app.MapGet("/admin/messages", () => Json(messages));
+app.MapGet("/admin/playlogs", () => Json(playLogs));
+app.MapGet("/admin/distribution", () => Json(distribution));
+app.MapGet("/admin/requests", () => Json(requests));
+
+app.MapFallback(() => Results.NotFound());
+
+Console.WriteLine($"Stand-in server on http://127.0.0.1:{port}/ serving {root}");
+app.Run();
