@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DownloadPlayer.Tests.Support;
+using DownloadPlayerWindows;
+using Torrino.Shared.Logging;
+using Torrino.Shared.Models.Common;
+using Xunit;
+
+namespace DownloadPlayer.Tests
+{
+    /// <summary>
+    /// The start of the Windows app: desktop, console, service, watchdog, one-shot arguments.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void DesktopStartWritesTheFoldersAndSettingsAndKeepsRunning()
+        {
+            using (var player = new PlayerFolder())
+            {
+                var process = player.Start("--multiple-instance");
+                player.WaitForLog("Loading User Interface");
+                foreach (var folder in new[] { "app", "data/1/check", "artwork", "downloads", "media", "playlists/1", "cache", "state/1", "logs", "scenes", "updates" })
+                    Assert.True(Directory.Exists(player.File(folder)), folder);
+                Assert.Contains("CHECKINSECONDS = 900", File.ReadAllText(player.File("config", "General.conf")));
+                Assert.Contains("CHECKMD5SUM = True", File.ReadAllText(player.File("config", "Download.conf")));
+                Assert.False(process.WaitForExit(2000));
+            }
+        }
+
+        [Fact]
+        public void SplashShowsSystemInformationLinesAndClosesWhenLoaded()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "splash-" + Guid.NewGuid().ToString("N")) + "/";
+            Torrino.Shared.Player.DownloadPlayer.Init(SupportedPlatforms.Windows, root);
+            try
+            {
+                Program.IsLoaded = false;
+                var splash = new FrmSplash();
+                splash.Show();
+                Application.DoEvents();
+                var label = splash.Controls.OfType<Label>().Single();
+                LogWriter.WriteLine("Zones Started 2", LogMode.Information, SourceThread.System);
+                LogWriter.WriteLine("not shown", LogMode.Information, SourceThread.Player);
+                LogWriter.WriteLine("not shown either", LogMode.Warning, SourceThread.System);
+                Application.DoEvents();
+                Assert.Equal("Zones Started 2", label.Text);
+
+                Program.IsLoaded = true;
+                PlayerFolder.Wait(() => { Application.DoEvents(); return splash.IsDisposed; }, 10, "the splash to close");
+            }
+            finally
+            {
+                Program.IsLoaded = false;
+                LogWriter.ExtraLoggingPath = null;
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void ConsoleRunStartsTheZonesAndSecondStartOnlyOpensTheRunningPlayer()
+        {
+            using (var server = new StandInServer())
+            using (var player = new PlayerFolder(server))
+            {
+                var first = player.Start("--service");
+                player.WaitForLog("Zones Started 1");
+                var second = player.Start("--service");
+                Assert.True(second.WaitForExit(30000));
+                Assert.Contains("The DownloadPlayer.exe is already running on this machine.", player.Log());
+                Assert.False(first.HasExited);
+            }
+        }
+
+        [Fact]
+        public void WindowsServiceStartsAndStopsThePlayer()
+        {
+            using (var server = new StandInServer())
+            using (var player = new PlayerFolder(server))
+            {
+                var events = player.File("events");
+                var lockFile = player.File("service.lock");
+                var info = new ProcessStartInfo("mono-service", "-d:" + player.Path + " -l:" + lockFile + " DownloadPlayer.exe --windowsservice") { UseShellExecute = false };
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + events;
+                Process.Start(info).WaitForExit();
+                player.WaitForLog("Zones Started 1");
+
+                Process.Start("kill", "-TERM " + File.ReadAllText(lockFile).Trim()).WaitForExit();
+                PlayerFolder.Wait(() => player.Running().Count == 0, 30, "the service to end");
+                var entries = string.Concat(Directory.GetFiles(Path.Combine(events, "Application")).Select(File.ReadAllText));
+                Assert.Contains("Starting", entries);
+                Assert.Contains("Stopping", entries);
+                Assert.Contains("Downloader\t0\tStop", player.Log());
+            }
+        }
+
+        [Fact]
+        public void WatchdogStartsThePatcherWhichStartsThePlayerAgain()
+        {
+            using (var player = new PlayerFolder(watchdog: true, general: "STARTUPPARAMS = --service\r\n"))
+            {
+                player.Start("", "DownloadPlayer.WatchDog.exe");
+                player.WaitForLog("Loading Internet Remote", 40);
+                Assert.Single(player.Running("DownloadPlayer.WatchDog.exe"));
+
+                Process.GetProcessById(player.Running().Single()).Kill();
+                player.WaitForLog("Loading Internet Remote", 40, 2);
+                Assert.Single(player.Running());
+                Assert.Single(player.Running("DownloadPlayer.WatchDog.exe"));
+            }
+        }
+
+        [Fact]
+        public void OneShotArgumentsPrintAndExit()
+        {
+            using (var server = new StandInServer())
+            using (var player = new PlayerFolder(server))
+            {
+                Assert.True(player.Start("--version").WaitForExit(30000));
+                player.WaitForOutput("v: Assembly : 8.0.22.611Build    : 8.0.22.611 : Windows");
+
+                Assert.True(player.Start("--test").WaitForExit(30000));
+                player.WaitForOutput("Name: Zone 1");
+
+                Assert.True(player.Start("--cert").WaitForExit(30000));
+                player.WaitForOutput("Missing");
+
+                var folder = player.File("toencrypt");
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "a.mp3"), "not really audio");
+                Assert.True(player.Start("--encrypt " + folder).WaitForExit(30000));
+                Assert.Equal(new[] { "a.mp3.x" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+                Assert.NotEqual("not really audio", File.ReadAllText(Path.Combine(folder, "a.mp3.x")));
+            }
+        }
+
+        [Fact]
+        public void RegistrationByInstallCodeIsRefused()
+        {
+            using (var server = new StandInServer())
+            using (var player = new PlayerFolder(server, registered: false))
+            {
+                var process = player.Start("--service");
+                process.StandardInput.WriteLine("123456");
+                player.WaitForOutput("Incorrect code, no results were returned by the server.");
+                Assert.Contains("GET /v7/player/?apiKey=YOUR_WINDOWS_API_KEY&installCode=123456 -> 403", server.Requests);
+                Assert.DoesNotContain("LICENCEKEY = 6", File.ReadAllText(player.File("config", "General.conf")));
+            }
+        }
+    }
+}
