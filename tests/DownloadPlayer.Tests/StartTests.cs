@@ -151,5 +151,55 @@ namespace DownloadPlayer.Tests
                 Assert.DoesNotContain("LICENCEKEY = 6", File.ReadAllText(player.File("config", "General.conf")));
             }
         }
+        [Fact]
+        public void TrayMenuOpensTheWebWindowAndExits()
+        {
+            using (var player = new PlayerFolder())
+            {
+                var tray = Process.Start(new ProcessStartInfo("trayer", "--edge top --align right --widthtype pixel --width 100 --heighttype pixel --height 30") { UseShellExecute = false });
+                try
+                {
+                    var process = player.Start("--multiple-instance");
+                    player.WaitForLog("Loading User Interface");
+                    var panel = X("search --name panel").Split('\n').First();
+                    var position = X("getwindowgeometry " + panel).Split('\n')[1].Split(':')[1].Split('(')[0].Split(',');
+                    var x = int.Parse(position[0].Trim()) + 87;
+                    var y = int.Parse(position[1].Trim()) + 13;
+
+                    PlayerFolder.Wait(() => { Menu(x, y, 0); return X("search --name \"Download Player\"").Length > 0; }, 20, "the web window");
+                    // The maximized web window covers the tray; no window manager keeps the panel on top.
+                    X("windowraise " + panel);
+                    Menu(x, y, 1);
+                    Assert.True(process.WaitForExit(30000));
+                    Assert.Contains("Downloader\t0\tStop", player.Log());
+                }
+                finally
+                {
+                    tray.Kill();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens the tray icon's menu at x, y and clicks its item.
+        /// </summary>
+        private static void Menu(int x, int y, int item)
+        {
+            X("mousemove " + x + " " + y + " click 3");
+            System.Threading.Thread.Sleep(1000);
+            X("mousemove " + (x - 60) + " " + (y + 13 + 19 * item) + " click 1");
+            System.Threading.Thread.Sleep(1000);
+        }
+
+        private static string X(string arguments)
+        {
+            var info = new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var process = Process.Start(info))
+            {
+                var output = process.StandardOutput.ReadToEnd().Trim();
+                process.WaitForExit();
+                return output;
+            }
+        }
     }
 }
