@@ -87,11 +87,15 @@ app.MapGet("/v7/player/{licence}/zone/{number:int}/", (int number) =>
 app.MapGet("/v7/player/{licence}/setting/", () => FromFile("settings.json", "[]"));
 app.MapGet("/v7/player/{licence}/remote/connection/setting/", () => Results.NotFound());
 
+// The queued commands go to a status check-in (it carries PlatformVersion, 100); the other posts
+// here are replies (settings, command results) whose answer the player doesn't read.
 app.MapPost("/v7/player/{licence}/message/", async (HttpRequest request) =>
 {
-    messages.Enqueue(await Body(request));
+    var body = await Body(request);
+    messages.Enqueue(body);
     var pending = new JsonArray();
-    while (commands.TryDequeue(out var command)) pending.Add(command);
+    if (body is JsonArray list && list.Any(m => m?["Code"]?.ToString() == "100"))
+        while (commands.TryDequeue(out var command)) pending.Add(command);
     return Json(pending);
 });
 app.MapPost("/v7/player/{licence}/playlog/", async (HttpRequest request) =>

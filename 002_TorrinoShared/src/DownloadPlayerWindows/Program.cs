@@ -75,6 +75,8 @@ namespace DownloadPlayerWindows {
             if (DownloadPlayer.RestartRequired) {
                 Process.Start(Application.ExecutablePath, string.Join(" ", args));
             }
+            // Threads still winding down must not keep this instance alive beside the next one.
+            Environment.Exit(0);
         }
 
         /// <summary>

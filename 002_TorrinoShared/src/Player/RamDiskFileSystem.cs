@@ -158,8 +158,8 @@ namespace Torrino.Shared.Player
             try
             {
                 LogWriter.WriteLine("RamDisk CacheFile() File: " + destinationFile, LogMode.Verbose, SourceThread.Player);
-                // decrypt audio, video while sending to player
-                if (_decryptFiles.Equals(true) && (mediaTypeId == (int)PlayItemType.Audio || mediaTypeId == (int)PlayItemType.Video))
+                // decrypt the music and adverts, which the downloader stores encrypted, while sending to player
+                if (_decryptFiles.Equals(true) && (mediaTypeId == (int)MediaType.Music || mediaTypeId == (int)MediaType.Advert))
                 {
                     // Returns so the plain copy below is skipped; every other media type is copied
                     // as stored, even when decryption is on.

@@ -39,7 +39,17 @@ namespace Torrino.Shared.Player.Remote.Server
 
                 var tokenKey = arrQuery[1];
 
-                if (tokenKey.EndsWith(Security.Remote.Token(), StringComparison.Ordinal))
+                string token = null;
+                try
+                {
+                    token = Security.Remote.Token();
+                }
+                catch (System.Security.Cryptography.CryptographicException)
+                {
+                    // Without its key the token can't be read; only the authorisation code is accepted.
+                }
+
+                if (token != null && tokenKey.EndsWith(token, StringComparison.Ordinal))
                 {
                     isToken = true;
                 }
