@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Threading;
@@ -73,7 +74,9 @@ namespace DownloadPlayerWindows {
                 DownloadPlayer.StopWatchDog();
             }
             if (DownloadPlayer.RestartRequired) {
-                Process.Start(Application.ExecutablePath, string.Join(" ", args));
+                // The new instance waits (--delay) for this one to end before it looks for a running player.
+                var arguments = args.Contains(DownloadPlayer.ArgsDelayStartup) ? args : args.Concat(new[] { DownloadPlayer.ArgsDelayStartup, "5" });
+                Process.Start(Application.ExecutablePath, string.Join(" ", arguments));
             }
             // Threads still winding down must not keep this instance alive beside the next one.
             Environment.Exit(0);

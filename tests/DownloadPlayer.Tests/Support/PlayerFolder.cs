@@ -20,14 +20,17 @@ namespace DownloadPlayer.Tests.Support
         public const string Machine = "00-11-22-33-44-55";
         private readonly List<Process> _processes = new List<Process>();
 
-        public PlayerFolder(StandInServer server = null, bool registered = true, bool watchdog = false, string general = "")
+        /// <param name="watchdog">with the watchdog and the patcher</param>
+        /// <param name="patcher">with the patcher</param>
+        public PlayerFolder(StandInServer server = null, bool registered = true, bool watchdog = false, string general = "", bool patcher = false)
         {
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(System.IO.Path.Combine(Path, "config"));
             foreach (var file in Directory.GetFiles(Repository.Output))
             {
                 var name = System.IO.Path.GetFileName(file);
-                if (!watchdog && (name.StartsWith("DownloadPlayer.WatchDog") || name.StartsWith("DownloadPatch"))) continue;
+                if (!watchdog && name.StartsWith("DownloadPlayer.WatchDog")) continue;
+                if (!watchdog && !patcher && name.StartsWith("DownloadPatch")) continue;
                 System.IO.File.Copy(file, System.IO.Path.Combine(Path, name));
             }
             HttpPort = FreePort();
@@ -44,6 +47,34 @@ namespace DownloadPlayer.Tests.Support
         public StringBuilder Output { get; } = new StringBuilder();
 
         public string File(params string[] parts) => System.IO.Path.Combine(new[] { Path }.Concat(parts).ToArray());
+
+        /// <summary>
+        /// Runs a command of the local HTTP remote control and returns its answer.
+        /// </summary>
+        public string Remote(string path)
+        {
+            using (var client = new System.Net.WebClient()) return client.DownloadString("http://127.0.0.1:" + HttpPort + "/v1/remote/" + path + "?1234567890");
+        }
+
+        /// <summary>
+        /// Waits until the local HTTP remote control answers (count log lines of its start, then
+        /// its test route).
+        /// </summary>
+        public void WaitForRemote(int count = 1)
+        {
+            WaitForLog("Starting Remote on 127.0.0.1", 60, count);
+            Wait(() =>
+            {
+                try
+                {
+                    using (var client = new System.Net.WebClient()) return client.DownloadString("http://127.0.0.1:" + HttpPort + "/test").Contains("200 OK");
+                }
+                catch (System.Net.WebException)
+                {
+                    return false;
+                }
+            }, 30, "the remote control");
+        }
 
         public void Conf(string name, string lines)
         {
