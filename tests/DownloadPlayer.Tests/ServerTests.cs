@@ -142,6 +142,13 @@ namespace DownloadPlayer.Tests
             Server.Post("admin/commands", "[{\"Id\":7,\"Code\":0,\"Value\":[],\"ChNo\":1},{\"Id\":8,\"Code\":722,\"Value\":[],\"ChNo\":1},{\"Id\":9,\"Code\":317,\"Value\":[],\"ChNo\":0}]");
             // Three players run side by side here, so none of them checks for a running player.
             Player = new PlayerFolder(Server);
+            foreach (var (log, days) in new[] { ("old.log", 10), ("1/old.log", 40), ("1/recent.log", 10) })
+            {
+                var file = Player.File("logs", log);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, "an old log\n");
+                File.SetLastWriteTime(file, DateTime.Now.AddDays(-days));
+            }
             Player.Start("--service --multiple-instance");
 
             var port = PlayerFolder.FreePort();
@@ -224,6 +231,16 @@ namespace DownloadPlayer.Tests
             Assert.Contains("/licencestatus/?apiKey=YOUR_WINDOWS_API_KEY&macAddress=00-11-22-33-44-55 -> 403", _loop.Server.Requests);
             _loop.Player.WaitForLog("LicenseKey Disabled selected item", 60);
             Assert.False(File.Exists(_loop.Player.File("DownloadPlayer.cert")));
+        }
+
+        [Fact]
+        public void TheFirstDailyPassCleansOldLogs()
+        {
+            _loop.Player.WaitForLog("Cleaning player logging.", 180);
+            Assert.False(File.Exists(_loop.Player.File("logs", "old.log")));
+            Assert.False(File.Exists(_loop.Player.File("logs", "1", "old.log")));
+            Assert.True(File.Exists(_loop.Player.File("logs", "1", "recent.log")));
+            Assert.True(File.Exists(_loop.Player.File("logs", DateTime.Now.ToString("yyyyMMdd") + ".log")));
         }
 
         [Fact]

@@ -154,19 +154,23 @@ namespace DownloadPlayer.Tests
         [Fact]
         public void TrayMenuOpensTheWebWindowAndExits()
         {
-            using (var player = new PlayerFolder())
+            using (var player = new PlayerFolder(general: "LOGLEVEL = 4\r\n"))
             {
                 var tray = Process.Start(new ProcessStartInfo("trayer", "--edge top --align right --widthtype pixel --width 100 --heighttype pixel --height 30") { UseShellExecute = false });
                 try
                 {
                     var process = player.Start("--multiple-instance");
                     player.WaitForLog("Loading User Interface");
+                    player.WaitForRemote();
                     var panel = X("search --name panel").Split('\n').First();
                     var position = X("getwindowgeometry " + panel).Split('\n')[1].Split(':')[1].Split('(')[0].Split(',');
                     var x = int.Parse(position[0].Trim()) + 87;
                     var y = int.Parse(position[1].Trim()) + 13;
 
                     PlayerFolder.Wait(() => { Menu(x, y, 0); return X("search --name \"Download Player\"").Length > 0; }, 20, "the web window");
+                    // The window's browser loads the page of the local remote control.
+                    player.WaitForLog("index.html", 30);
+                    Assert.Contains("http sending : " + player.File("app"), player.Log());
                     // The maximized web window covers the tray; no window manager keeps the panel on top.
                     X("windowraise " + panel);
                     Menu(x, y, 1);

@@ -33,13 +33,16 @@ namespace DownloadPlayer.Tests.Support
                 if (!watchdog && !patcher && name.StartsWith("DownloadPatch")) continue;
                 System.IO.File.Copy(file, System.IO.Path.Combine(Path, name));
             }
+            Directory.CreateDirectory(File("app"));
+            foreach (var file in Directory.GetFiles(System.IO.Path.Combine(Repository.Output, "app")))
+                System.IO.File.Copy(file, File("app", System.IO.Path.GetFileName(file)));
             HttpPort = FreePort();
             Conf("General.conf", (registered ? "LICENCEKEY = " + Licence + "\r\nMACHINEKEY = " + Machine + "\r\n" : "") +
                                  "HTTPDPORT = " + HttpPort + "\r\n" + general);
-            if (server != null)
-            {
-                Conf("Download.conf", "ALTURL = " + server.Url + "\r\nALTDOWNLOADURL = " + server.Url + "files/\r\nDOWNLOADDATABASEBFROMALTURL = True\r\n");
-            }
+            // Without a server the player is pointed at a local port where nothing listens, so it
+            // never reaches outside this machine.
+            var url = server?.Url ?? "http://127.0.0.1:9/";
+            Conf("Download.conf", "ALTURL = " + url + "\r\nALTDOWNLOADURL = " + url + "files/\r\nDOWNLOADDATABASEBFROMALTURL = True\r\n");
         }
 
         public string Path { get; }
