@@ -1,9 +1,9 @@
 // Stand-in for DirectShowLib, which no registry serves. Only the members the player calls.
 // FilterGraph is a managed filter graph manager: RenderFile opens the real file for its true
-// duration, and a clock drives the Stopped/Paused/Running state with positions in 100 ns units,
-// rate, volume and balance; filters added are listed and found by name. DsDevice lists one default
-// audio renderer. Video windows and property pages belong to a renderer: their calls are accepted
-// and do nothing.
+// duration (a web address, or a file holding one, must answer and then streams without end), and
+// a clock drives the Stopped/Paused/Running state with positions in 100 ns units, rate, volume
+// and balance; filters added are listed and found by name. DsDevice lists one default audio renderer. Video windows and
+// property pages belong to a renderer: their calls are accepted and do nothing.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -446,10 +446,14 @@ namespace DirectShowLib
 
         public int RenderFile(string lpcwstrFile, string lpcwstrPlayList)
         {
-            AudioFile audio;
+            TimeSpan duration;
             try
             {
-                audio = AudioFile.Open(lpcwstrFile);
+                var uri = WebAddress(lpcwstrFile);
+                // A small file that holds a web address is a stream locator.
+                if (uri == null && System.IO.File.Exists(lpcwstrFile) && new System.IO.FileInfo(lpcwstrFile).Length < 4096)
+                    uri = WebAddress(System.IO.File.ReadAllText(lpcwstrFile).Trim());
+                duration = uri != null ? Stream(uri) : AudioFile.Open(lpcwstrFile).Duration;
             }
             catch (System.IO.FileNotFoundException)
             {
@@ -466,12 +470,31 @@ namespace DirectShowLib
                 var renderer = _filters.Find(f => f.IsRenderer && f.Pin.Connected == null);
                 if (renderer != null) source.Pin.Connect(renderer.Pin);
                 _filters.Add(source);
-                _duration = audio.Duration.Ticks;
+                _duration = duration.Ticks;
                 _start = 0;
                 _stop = _duration;
                 _clock.Reset();
             }
             return HResult.S_OK;
+        }
+
+        private static Uri WebAddress(string text)
+        {
+            return Uri.TryCreate(text, UriKind.Absolute, out var uri) && uri.Scheme.StartsWith("http", StringComparison.Ordinal) ? uri : null;
+        }
+
+        /// <summary>
+        /// A stream from a web address has no end: the address must answer, and the stream then
+        /// plays for as long as the graph runs.
+        /// </summary>
+        private static TimeSpan Stream(Uri uri)
+        {
+            var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(uri);
+            request.Timeout = 10000;
+            using (request.GetResponse())
+            {
+            }
+            return TimeSpan.MaxValue;
         }
 
         public int Run()
