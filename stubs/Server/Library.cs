@@ -12,6 +12,7 @@ public class ProfileSpec
     public string Name { get; set; } = "Music";
     public string StartTime { get; set; } = "00:00:00";
     public string Folder { get; set; } = "music";
+    public string PlayOrder { get; set; } = "";
 }
 
 public class AdvertSpec
@@ -99,11 +100,11 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
             foreach (var profile in Read(root, "profiles.json", new List<ProfileSpec> { new ProfileSpec() }))
             {
                 profileId++;
-                Execute(connection, "INSERT INTO PROFILE VALUES ($id, $name, 1, 1, '2000-01-01 00:00:00', $start, 1, 1, 1, 1, 1, 1, 1, 0, '')",
-                    ("$id", profileId), ("$name", profile.Name), ("$start", "2000-01-01 " + profile.StartTime));
-                var order = 0;
+                Execute(connection, "INSERT INTO PROFILE VALUES ($id, $name, 1, 1, '2000-01-01 00:00:00', $start, 1, 1, 1, 1, 1, 1, 1, 0, $order)",
+                    ("$id", profileId), ("$name", profile.Name), ("$start", "2000-01-01 " + profile.StartTime), ("$order", profile.PlayOrder));
+                // Every track of the folder is in play order list 1.
                 foreach (var track in trackIds.Where(t => t.Key.StartsWith(profile.Folder + "/", StringComparison.Ordinal)))
-                    Execute(connection, "INSERT INTO PLAYLIST VALUES ($profile, $track, 1, $order)", ("$profile", profileId), ("$track", track.Value), ("$order", ++order));
+                    Execute(connection, "INSERT INTO PLAYLIST VALUES ($profile, $track, 1, 1)", ("$profile", profileId), ("$track", track.Value));
             }
 
             var adverts = Read(root, "adverts.json", trackIds.Keys.Where(k => k.StartsWith("adverts/", StringComparison.Ordinal))

@@ -4,7 +4,7 @@
 //
 //   zones.json          the zones ([{ZoneId, ZoneName, ChannelGroupId, HasAudio, HasVideo, ...}]); one audio zone by default
 //   content/<folder>/*  the media: music/ (music), adverts/ (adverts), other folders as visuals
-//   profiles.json       music profiles [{Name, StartTime, Folder}]; one profile of music/ for every day by default
+//   profiles.json       music profiles [{Name, StartTime, Folder, PlayOrder}]; one profile of music/ for every day by default
 //   adverts.json        [{File, Timed, Times: ["HH:mm:ss"]}]; every file in adverts/ every 15 minutes by default
 //   interrupts.json     rows of the INTERRUPTS table
 //   settings.json, tickers.json, telemetry.json, rules.json   the answers of those calls ([] or {} by default)
@@ -12,8 +12,10 @@
 //
 // At start it writes groups/<ChannelGroupId>/data.db and data.db.md5 under the folder. Check-in
 // messages, play logs and distribution statuses are kept and shown under /admin/; POST
-// /admin/commands queues commands for the next check-in. Licensing always refuses: the install-code
-// search and the licence status answer 403. Anything else answers 404. Every request is logged.
+// /admin/commands queues commands for the next status check-in. It also holds the Web PubSub relay
+// of the internet remote (Relay.cs; admin calls under /admin/pubsub/). Licensing always refuses:
+// the install-code search and the licence status answer 403. Anything else answers 404. Every
+// request is logged.
 //
 //   dotnet DownloadPlayer.StandInServer.dll --port 5000 --root <folder>
 using System.Collections.Concurrent;
@@ -52,6 +54,8 @@ var builder = WebApplication.CreateBuilder();
 builder.Logging.ClearProviders();
 builder.WebHost.UseUrls("http://127.0.0.1:" + port);
 var app = builder.Build();
+app.UseWebSockets();
+var relay = new Relay();
 
 app.Use(async (context, next) =>
 {
@@ -85,7 +89,18 @@ app.MapGet("/v7/player/{licence}/zone/", () => Json(zones.Select((z, i) => Zone(
 app.MapGet("/v7/player/{licence}/zone/{number:int}/", (int number) =>
     number >= 1 && number <= zones.Count ? Json(Zone(zones[number - 1], number)) : Results.NotFound());
 app.MapGet("/v7/player/{licence}/setting/", () => FromFile("settings.json", "[]"));
-app.MapGet("/v7/player/{licence}/remote/connection/setting/", () => Results.NotFound());
+// The internet remote's connection: the relay below, for any hub.
+app.MapGet("/v7/player/{licence}/remote/connection/setting/", () =>
+{
+    var connection = "Endpoint=http://127.0.0.1:" + port + ";AccessKey=stand-in;Version=1.0;";
+    return Json(new { HubName = "player", PrimaryConnection = connection, SecondaryConnection = connection });
+});
+app.Map("/client/hubs/{hub}", async (HttpContext context) =>
+{
+    if (!context.WebSockets.IsWebSocketRequest) return Results.BadRequest();
+    await relay.Accept(context);
+    return Results.Empty;
+});
 
 // The queued commands go to a status check-in (it carries PlatformVersion, 100); the other posts
 // here are replies (settings, command results) whose answer the player doesn't read.
@@ -145,6 +160,23 @@ app.MapGet("/admin/messages", () => Json(messages));
 app.MapGet("/admin/playlogs", () => Json(playLogs));
 app.MapGet("/admin/distribution", () => Json(distribution));
 app.MapGet("/admin/requests", () => Json(requests));
+app.MapPost("/admin/pubsub/groups/{group}", async (string group, HttpRequest request) =>
+{
+    await relay.ToGroup(group, "remote", "text", JsonValue.Create(await new StreamReader(request.Body).ReadToEndAsync()));
+    return Results.Ok();
+});
+app.MapPost("/admin/pubsub/users/{user}", async (string user, HttpRequest request) =>
+{
+    await relay.ToUser(user, await new StreamReader(request.Body).ReadToEndAsync());
+    return Results.Ok();
+});
+app.MapGet("/admin/pubsub/sent", () => Json(relay.Sent));
+app.MapGet("/admin/pubsub/connections", () => Json(relay.Connections));
+app.MapPost("/admin/pubsub/close", () =>
+{
+    relay.CloseAll();
+    return Results.Ok();
+});
 
 app.MapFallback(() => Results.NotFound());
 

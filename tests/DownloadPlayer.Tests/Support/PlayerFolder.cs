@@ -79,6 +79,14 @@ namespace DownloadPlayer.Tests.Support
             }, 30, "the remote control");
         }
 
+        /// <summary>
+        /// Posts a body to a command of the local HTTP remote control and returns its answer.
+        /// </summary>
+        public string Post(string path, string body)
+        {
+            using (var client = new System.Net.WebClient()) return client.UploadString("http://127.0.0.1:" + HttpPort + "/v1/remote/" + path + "?1234567890", body);
+        }
+
         public void Conf(string name, string lines)
         {
             System.IO.File.WriteAllText(File("config", name), "[TORRINO]\r\n" + lines);

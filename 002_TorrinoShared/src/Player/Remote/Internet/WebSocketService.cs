@@ -295,6 +295,14 @@ namespace Torrino.Shared.Player.Remote.Internet
             {
                 try
                 {
+                    // A settings change drops the current client first, so the connect check below
+                    // builds a new one from the updated values in the same pass. It comes first so
+                    // that settings arriving after the start are taken up.
+                    if (HasConnectionChanged())
+                    {
+                        Disconnect().Wait();
+                    }
+
                     if (!IsConnectionValid())
                     {
                         Thread.Sleep(5000);
@@ -308,13 +316,6 @@ namespace Torrino.Shared.Player.Remote.Internet
                     {
                         Thread.Sleep(5000);
                         continue;
-                    }
-
-                    // A settings change drops the current client first, so the connect check below
-                    // builds a new one from the updated values in the same pass.
-                    if (HasConnectionChanged())
-                    {
-                        Disconnect().Wait();
                     }
 
                     // IsConnecting keeps a second connect from starting while one is still in
