@@ -107,6 +107,17 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
                     Execute(connection, "INSERT INTO PLAYLIST VALUES ($profile, $track, 1, 1)", ("$profile", profileId), ("$track", track.Value));
             }
 
+            // The files of the other folders make one primary visual playlist, in path order.
+            var visuals = trackIds.Keys.Where(k => !k.StartsWith("music/", StringComparison.Ordinal) && !k.StartsWith("adverts/", StringComparison.Ordinal)).ToList();
+            if (visuals.Count > 0)
+            {
+                profileId++;
+                Execute(connection, "INSERT INTO PROFILE VALUES ($id, 'Visuals', 6, 0, '2000-01-01 00:00:00', '2000-01-01 00:00:00', 1, 1, 1, 1, 1, 1, 1, 0, '')", ("$id", profileId));
+                for (var i = 0; i < visuals.Count; i++)
+                    Execute(connection, @"INSERT INTO ADVERT_SCHEDULE VALUES ($id, $file, '2000-01-01 00:00:00', '2099-12-31 00:00:00', 3, 0, 0, $order, 1, 1, 1, 1, 1, 1, 1)",
+                        ("$id", profileId), ("$file", Path.GetFileName(visuals[i])), ("$order", i));
+            }
+
             var adverts = Read(root, "adverts.json", trackIds.Keys.Where(k => k.StartsWith("adverts/", StringComparison.Ordinal))
                 .Select(k => new AdvertSpec { File = k, Times = Enumerable.Range(0, 96).Select(i => TimeSpan.FromMinutes(15 * i).ToString(@"hh\:mm\:ss")).ToList() })
                 .ToList());
@@ -149,11 +160,13 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
         var split = name.IndexOf(" - ", StringComparison.Ordinal);
         var artist = mediaType == 2 ? "ADVERT" : split > 0 ? name[..split] : "Unknown Artist";
         var title = split > 0 ? name[(split + 3)..] : name;
+        // The player leaves the styles Advert and Visual out of the music it picks by tempo.
+        var style = mediaType == 2 ? "Advert" : mediaType >= 3 ? "Visual" : "Pop";
 
-        Execute(connection, @"INSERT INTO LIBRARY VALUES ($id, $title, $artist, 'Pop', 1, '2000', $duration, $durationMs, $reference, $artistId, 120,
+        Execute(connection, @"INSERT INTO LIBRARY VALUES ($id, $title, $artist, $style, 1, '2000', $duration, $durationMs, $reference, $artistId, 120,
                               $file, $path, $audio, $video, $length, $mediaType, 0, 0, $hash)",
-            ("$id", trackId), ("$title", title), ("$artist", artist), ("$duration", (int)Math.Round(duration.TotalSeconds)),
-            ("$durationMs", (int)duration.TotalMilliseconds), ("$reference", "R" + trackId), ("$artistId", artist.Aggregate(17, (h, c) => (h * 31 + c) % 100000)),
+            ("$id", trackId), ("$title", title), ("$artist", artist), ("$style", style), ("$duration", (int)Math.Round(duration.TotalSeconds)),
+            ("$durationMs", (int)duration.TotalMilliseconds), ("$reference", trackId.ToString()), ("$artistId", artist.Aggregate(17, (h, c) => (h * 31 + c) % 100000)),
             ("$file", Path.GetFileName(file)), ("$path", folder), ("$audio", mediaType <= 3 ? 1 : 0), ("$video", mediaType >= 3 ? 1 : 0),
             ("$length", new FileInfo(file).Length), ("$mediaType", mediaType), ("$hash", Md5(file)));
     }

@@ -3,16 +3,18 @@
 // It binds to 127.0.0.1 on the port it is given and serves what the folder it is given holds:
 //
 //   zones.json          the zones ([{ZoneId, ZoneName, ChannelGroupId, HasAudio, HasVideo, ...}]); one audio zone by default
-//   content/<folder>/*  the media: music/ (music), adverts/ (adverts), other folders as visuals
+//   content/<folder>/*  the media: music/ (music), adverts/ (adverts), other folders as the primary visual playlist
 //   profiles.json       music profiles [{Name, StartTime, Folder, PlayOrder}]; one profile of music/ for every day by default
 //   adverts.json        [{File, Timed, Times: ["HH:mm:ss"]}]; every file in adverts/ every 15 minutes by default
 //   interrupts.json     rows of the INTERRUPTS table
 //   settings.json, tickers.json, telemetry.json, rules.json   the answers of those calls ([] or {} by default)
 //   rss/<name>          RSS feeds, at /rss/<name>
+//   waved/<zone>.json   the live readings of the Waved zones ({"mood":{"index":n},"vibe":{"level":n}}), at /waved/
 //
 // At start it writes groups/<ChannelGroupId>/data.db and data.db.md5 under the folder. Check-in
 // messages, play logs and distribution statuses are kept and shown under /admin/; POST
-// /admin/commands queues commands for the next status check-in. It also holds the Web PubSub relay
+// /admin/commands queues commands for the next status check-in, POST /admin/trackrequests/<zone>
+// queues jukebox requests for the Discover calls. It also holds the Web PubSub relay
 // of the internet remote (Relay.cs; admin calls under /admin/pubsub/). Licensing always refuses:
 // the install-code search and the licence status answer 403. Anything else answers 404. Every
 // request is logged.
@@ -133,6 +135,46 @@ app.MapPost("/v7/player/{licence}/zone/{zoneId:int}/playlist/track/", async (Htt
     return Json(playlists?.AsArray().Count ?? 0);
 });
 
+// Discover (jukebox): a snapshot is kept and answered with the requests queued for the zone.
+var snapshots = new ConcurrentQueue<JsonNode>();
+var trackRequests = new ConcurrentDictionary<int, ConcurrentQueue<JsonNode>>();
+JsonArray Requests(int zoneId)
+{
+    var pending = new JsonArray();
+    if (trackRequests.TryGetValue(zoneId, out var queue)) while (queue.TryDequeue(out var request)) pending.Add(request);
+    return pending;
+}
+app.MapPost("/v7/discover/zone/{zoneId:int}/playlistsnapshot/", async (int zoneId, HttpRequest request) =>
+{
+    snapshots.Enqueue(await Body(request));
+    return Json(new JsonObject
+    {
+        ["ZoneSnapshotPollInterval"] = 10, ["ErrorCodeId"] = 0, ["MaxNumberOfNextTracks"] = 5, ["MaxNumberOfPreviousTracks"] = 1, ["RequestedTracks"] = Requests(zoneId)
+    });
+});
+app.MapGet("/v7/discover/zone/{zoneId:int}/track/request/", (int zoneId) => Json(Requests(zoneId)));
+
+// Waved: a token for any client id, secret and venue code, then the zones and live readings of
+// the folder waved/ for that token.
+var wavedTokens = new ConcurrentDictionary<string, string>();
+bool WavedToken(HttpRequest request) => wavedTokens.ContainsKey(request.Headers.Authorization.ToString().Replace("Bearer ", ""));
+string[] WavedZones() => Directory.Exists(Path.Combine(root, "waved")) ? Directory.GetFiles(Path.Combine(root, "waved"), "*.json").Select(Path.GetFileNameWithoutExtension).Order().ToArray()! : [];
+app.MapPost("/waved/auth/token", async (HttpRequest request) =>
+{
+    var venue = (string?)(await Body(request))?["venue_connection_code"];
+    if (string.IsNullOrEmpty(request.Headers["client_id"]) || string.IsNullOrEmpty(request.Headers["client_secret"]) || string.IsNullOrEmpty(venue)) return Results.StatusCode(401);
+    var token = Guid.NewGuid().ToString("N");
+    wavedTokens[token] = venue;
+    return Json(new JsonObject { ["token"] = token, ["token_type"] = "Bearer", ["active"] = true, ["venue"] = new JsonObject { ["venue_name"] = venue } });
+});
+app.MapGet("/waved/data/zones", (HttpRequest request) => !WavedToken(request) ? Results.StatusCode(401) : Json(new JsonObject
+{
+    ["number_of_zones"] = WavedZones().Length, ["automated_zones"] = 0,
+    ["zones"] = new JsonArray(WavedZones().Select(z => (JsonNode)new JsonObject { ["zone_id"] = z, ["name"] = z }).ToArray())
+}));
+app.MapGet("/waved/data/zones/{zoneId}/live", (string zoneId, HttpRequest request) =>
+    !WavedToken(request) ? Results.StatusCode(401) : WavedZones().Contains(zoneId) ? FromFile(Path.Combine("waved", zoneId + ".json"), "{}") : Results.NotFound());
+
 app.MapGet("/files/{**path}", (string path) =>
 {
     var file = Path.GetFullPath(Path.Combine(root, path));
@@ -151,6 +193,14 @@ app.MapPost("/admin/commands", async (HttpRequest request) =>
     foreach (var command in body is JsonArray list ? list.ToList() : new List<JsonNode> { body }) commands.Enqueue(command?.DeepClone());
     return Results.Ok();
 });
+app.MapPost("/admin/trackrequests/{zoneId:int}", async (int zoneId, HttpRequest request) =>
+{
+    var body = await Body(request);
+    var queue = trackRequests.GetOrAdd(zoneId, _ => new ConcurrentQueue<JsonNode>());
+    foreach (var track in body is JsonArray list ? list.ToList() : new List<JsonNode> { body }) queue.Enqueue(track?.DeepClone());
+    return Results.Ok();
+});
+app.MapGet("/admin/snapshots", () => Json(snapshots));
 app.MapPost("/admin/rebuild", () =>
 {
     BuildGroups();

@@ -96,7 +96,8 @@ namespace DownloadPlayer.Tests
             var interval = plays.Single(p => p.File == "Interval Spot.wav");
             var timed = plays.Single(p => p.File == "Timed Message.wav");
             Assert.Equal("Adverts", interval.Source);
-            Assert.InRange(interval.Time, _schedule.Start.AddSeconds(45), _schedule.Start.AddSeconds(45 + 20));
+            // The times are written to the second, so an advert may play up to a second early.
+            Assert.InRange(interval.Time, _schedule.Start.AddSeconds(44), _schedule.Start.AddSeconds(45 + 20));
             Assert.InRange(timed.Time, _schedule.Start.AddSeconds(74), _schedule.Start.AddSeconds(78));
             Assert.Equal("Music", plays[plays.IndexOf(interval) - 1].Source);
 
@@ -176,12 +177,13 @@ namespace DownloadPlayer.Tests
             WaitFor(s => (string)s["NextPlaying"]["FileName"] == Alpha, "the queued track");
             Assert.Equal("103", Command("Next"));
             WaitFor(s => (string)s["NowPlaying"]["FileName"] == Alpha, "the next track");
-            Assert.Equal("104", Command("Previous"));
-            WaitFor(s => (string)s["NowPlaying"]["FileName"] != Alpha, "the previous track");
 
-            var first = (string)JArray.Parse(Command("SubmitCurrentPlaylist"))[0]["FileName"];
+            var playlist = JArray.Parse(Command("SubmitCurrentPlaylist"));
+            var first = (string)playlist.First["FileName"];
             Assert.Equal("755", Command("PlayByIndex/0"));
             WaitFor(s => (string)s["NowPlaying"]["FileName"] == first, "the first track");
+            Assert.Equal("104", Command("Previous"));
+            WaitFor(s => (string)s["NowPlaying"]["FileName"] == (string)playlist.Last["FileName"], "the previous track, wrapped to the last");
 
             Assert.Throws<System.Net.WebException>(() => _control.Player.Remote("zone/5/command/Status"));
         }
@@ -212,10 +214,12 @@ namespace DownloadPlayer.Tests
             PlayerFolder.Wait(() => JArray.Parse(Command("SubmitCurrentPlaylist")).Any(t => (string)t["FileName"] == Alpha && (bool)t["Favorite"]), 10, "the favourite");
             Assert.Equal("723", Command("Rating/" + Uri.EscapeDataString(Gamma) + "/false/false"));
             PlayerFolder.Wait(() => JArray.Parse(Command("SubmitCurrentPlaylist")).Any(t => (string)t["FileName"] == Gamma && !(bool)t["Enabled"]), 10, "the disabled track");
+            Assert.Equal("723", Command("Rating/" + Uri.EscapeDataString(Gamma) + "/true/false"));
+            PlayerFolder.Wait(() => JArray.Parse(Command("SubmitCurrentPlaylist")).All(t => (bool)t["Enabled"]), 10, "the track enabled again");
 
             Assert.Equal("782", Command("CreateUserPlaylist/Mine"));
             PlayerFolder.Wait(() => Directory.Exists(_control.Player.File("playlists", "1", "Mine")), 10, "the user playlist");
-            Assert.Equal("728", _control.Player.Post("zone/1/command/SaveUserPlaylist/Mine", "[\"R1\",\"R2\"]"));
+            Assert.Equal("728", _control.Player.Post("zone/1/command/SaveUserPlaylist/Mine", "[\"1\",\"2\"]"));
             PlayerFolder.Wait(() => Directory.GetFiles(_control.Player.File("playlists", "1", "Mine")).Length > 0, 10, "the saved user playlist");
             Assert.Equal("730", Command("DeleteUserPlaylist/Mine"));
             PlayerFolder.Wait(() => !Directory.Exists(_control.Player.File("playlists", "1", "Mine")), 10, "the deleted user playlist");

@@ -144,10 +144,14 @@ namespace DownloadPlayer.Tests
                 Assert.Subset(seen, new HashSet<int> { 1, 2, 3, 4 });
 
                 socket.Send("{\"Id\":6,\"Value\":2}");
-                string message;
-                do message = socket.Receive();
-                while ((int)JObject.Parse(message)["Id"] != 2);
-                Assert.Equal("Zone 2", (string)JObject.Parse((string)JObject.Parse(message)["Value"])["Name"]);
+                // A state of zone 1 may still be on its way when the switch lands.
+                var zones = new List<string>();
+                for (var i = 0; i < 100 && !zones.Contains("Zone 2"); i++)
+                {
+                    var message = JObject.Parse(socket.Receive());
+                    if ((int)message["Id"] == 2) zones.Add((string)JObject.Parse((string)message["Value"])["Name"]);
+                }
+                Assert.Contains("Zone 2", zones);
             }
         }
 

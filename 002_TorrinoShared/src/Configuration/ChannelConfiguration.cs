@@ -77,6 +77,7 @@ namespace Torrino.Shared.Configuration
         public string WavedClientId { get; set; } = "";
         public string WavedSecret { get; set; } = "";
         public string WavedVenueId { get; set; } = "";
+        public string WavedUrl { get; set; } = Player.Trigger.Waved.WavedSettings.Url;
         #endregion
 
 

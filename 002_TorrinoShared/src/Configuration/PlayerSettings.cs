@@ -452,6 +452,7 @@ namespace Torrino.Shared.Configuration
                 WavedSecret = Convert.ToString(config.Get("WAVEDSECRET", ""));
                 WavedVenueId = Convert.ToString(config.Get("WAVEDVENUEID", ""));
                 WavedPollInSeconds = Convert.ToInt32(config.Get("WAVEDPOLLINSECONDS", 0));
+                WavedUrl = Convert.ToString(config.Get("WAVEDURL", Player.Trigger.Waved.WavedSettings.Url));
             }
             catch (Exception ex)
             {
@@ -604,6 +605,7 @@ namespace Torrino.Shared.Configuration
                 config.Set("WAVEDSECRET", WavedSecret.ToString());
                 config.Set("WAVEDVENUEID", WavedVenueId.ToString());
                 config.Set("WAVEDPOLLINSECONDS", WavedPollInSeconds.ToString());
+                config.Set("WAVEDURL", WavedUrl);
 
                 config.Write(fileName);
 

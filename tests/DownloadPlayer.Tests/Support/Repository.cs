@@ -13,11 +13,13 @@ namespace DownloadPlayer.Tests.Support
         /// <summary>
         /// bin/&lt;configuration&gt;/, named after the folder the tests were built into.
         /// </summary>
-        public static string Output => Path.Combine(Root, "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name);
+        public static string Output => Path.Combine(Root, "bin", new DirectoryInfo(Tests).Parent.Name);
+
+        private static string Tests => Path.GetDirectoryName(typeof(Repository).Assembly.Location);
 
         private static string FindRoot()
         {
-            var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            var folder = new DirectoryInfo(Tests);
             while (!File.Exists(Path.Combine(folder.FullName, "DownloadPlayer.sln"))) folder = folder.Parent;
             return folder.FullName;
         }

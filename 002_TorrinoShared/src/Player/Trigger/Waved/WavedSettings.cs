@@ -127,9 +127,15 @@ namespace Torrino.Shared.Player.Trigger.Waved
         /// POST with client_id and client_secret headers and a venue_connection_code body. It
         /// returns a bearer token used by the two GET calls.
         /// </summary>
-        public const string token = "https://api3.waved.co/api/v1/auth/token"; //POST
-        public const string zones = "https://api3.waved.co/api/v1/data/zones"; //GET
-        public const string live = "https://api3.waved.co/api/v1/data/zones/{zoneId}/live";//GET
+        public const string token = "auth/token"; //POST
+        public const string zones = "data/zones"; //GET
+        public const string live = "data/zones/{zoneId}/live";//GET
+
+        /// <summary>
+        /// The default base address of the three calls above (the channel setting WAVEDURL).
+        /// </summary>
+        public const string Url = "https://api3.waved.co/api/v1/";
+        public string Address { get; set; } = Url;
 
         public string ClientId { get; set; }
         public string ClientSecret { get; set; }
