@@ -34,7 +34,7 @@ public class InterruptSpec
 
 public static class Library
 {
-    private static readonly string[] MediaExtensions = { ".mp3", ".wav", ".ogg", ".aif", ".aiff", ".mp4", ".jpg", ".png" };
+    private static readonly string[] MediaExtensions = { ".mp3", ".wav", ".ogg", ".aif", ".aiff", ".mp4", ".jpg", ".png", ".xml" };
 
     public static T Read<T>(string root, string file, T fallback)
     {
@@ -107,8 +107,8 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
                     Execute(connection, "INSERT INTO PLAYLIST VALUES ($profile, $track, 1, 1)", ("$profile", profileId), ("$track", track.Value));
             }
 
-            // The files of the other folders make one primary visual playlist, in path order.
-            var visuals = trackIds.Keys.Where(k => !k.StartsWith("music/", StringComparison.Ordinal) && !k.StartsWith("adverts/", StringComparison.Ordinal)).ToList();
+            // The files of the other folders but scenes make one primary visual playlist, in path order.
+            var visuals = trackIds.Keys.Where(k => !k.StartsWith("music/", StringComparison.Ordinal) && !k.StartsWith("adverts/", StringComparison.Ordinal) && !k.EndsWith(".xml", StringComparison.Ordinal)).ToList();
             if (visuals.Count > 0)
             {
                 profileId++;
@@ -148,7 +148,7 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
     private static void AddTrack(SqliteConnection connection, int trackId, string file, string folder)
     {
         var extension = Path.GetExtension(file).ToLowerInvariant();
-        var mediaType = folder == "adverts" ? 2 : extension == ".mp4" ? 3 : extension is ".jpg" or ".png" ? 5 : 1;
+        var mediaType = folder == "adverts" ? 2 : extension == ".mp4" ? 3 : extension == ".xml" ? 4 : extension is ".jpg" or ".png" ? 5 : 1;
         var duration = TimeSpan.FromSeconds(10);
         if (mediaType <= 2)
         {
@@ -158,7 +158,8 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
 
         var name = Path.GetFileNameWithoutExtension(file);
         var split = name.IndexOf(" - ", StringComparison.Ordinal);
-        var artist = mediaType == 2 ? "ADVERT" : split > 0 ? name[..split] : "Unknown Artist";
+        // Scene files are the zone's skins.
+        var artist = mediaType == 2 ? "ADVERT" : mediaType == 4 ? "SKIN" : split > 0 ? name[..split] : "Unknown Artist";
         var title = split > 0 ? name[(split + 3)..] : name;
         // The player leaves the styles Advert and Visual out of the music it picks by tempo.
         var style = mediaType == 2 ? "Advert" : mediaType >= 3 ? "Visual" : "Pop";
@@ -167,7 +168,7 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
                               $file, $path, $audio, $video, $length, $mediaType, 0, 0, $hash)",
             ("$id", trackId), ("$title", title), ("$artist", artist), ("$style", style), ("$duration", (int)Math.Round(duration.TotalSeconds)),
             ("$durationMs", (int)duration.TotalMilliseconds), ("$reference", trackId.ToString()), ("$artistId", artist.Aggregate(17, (h, c) => (h * 31 + c) % 100000)),
-            ("$file", Path.GetFileName(file)), ("$path", folder), ("$audio", mediaType <= 3 ? 1 : 0), ("$video", mediaType >= 3 ? 1 : 0),
+            ("$file", Path.GetFileName(file)), ("$path", folder), ("$audio", mediaType <= 3 ? 1 : 0), ("$video", mediaType is 3 or 5 ? 1 : 0),
             ("$length", new FileInfo(file).Length), ("$mediaType", mediaType), ("$hash", Md5(file)));
     }
 

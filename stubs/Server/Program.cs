@@ -3,7 +3,8 @@
 // It binds to 127.0.0.1 on the port it is given and serves what the folder it is given holds:
 //
 //   zones.json          the zones ([{ZoneId, ZoneName, ChannelGroupId, HasAudio, HasVideo, ...}]); one audio zone by default
-//   content/<folder>/*  the media: music/ (music), adverts/ (adverts), other folders as the primary visual playlist
+//   content/<folder>/*  the media: music/ (music), adverts/ (adverts), other folders as the primary visual playlist,
+//                       scene files (.xml) as the skins (ARTIST SKIN), e.g. Channel1PresetScene1.xml
 //   profiles.json       music profiles [{Name, StartTime, Folder, PlayOrder}]; one profile of music/ for every day by default
 //   adverts.json        [{File, Timed, Times: ["HH:mm:ss"]}]; every file in adverts/ every 15 minutes by default
 //   interrupts.json     rows of the INTERRUPTS table

@@ -173,5 +173,16 @@ namespace DownloadPlayer.Tests
             Assert.Equal("Default DirectSound Device", channel2.AudioRenderer);
             Assert.Equal(42, channel2.MasterVolume);
         }
+
+        [Fact]
+        public void ASceneFileThatDoesNotParseLoadsNoVisuals()
+        {
+            var file = Path.Combine(_root, "Broken.xml");
+            File.WriteAllText(file, "<Scene><visuals Name=");
+            var scene = new Torrino.Shared.Video.VisualScene();
+            scene.Begin(1, file, new System.Drawing.Size(800, 600), false, Torrino.Shared.Video.VisualSceneTypes.Primary);
+            Assert.Empty(scene.VisualObjectCollection);
+            Assert.Null(scene.Find(Torrino.Shared.Video.VisualObjectType.Ticker));
+        }
     }
 }

@@ -184,6 +184,44 @@ namespace DownloadPlayer.Tests
             }
         }
 
+        [Fact]
+        public void TheDiskUpdateAppliesTheUpdateFolderOfAMountedDisk()
+        {
+            var disk = Path.Combine(Path.GetTempPath(), "disk-" + Guid.NewGuid().ToString("N"));
+            using (var server = new StandInServer())
+            using (var player = new PlayerFolder(server, general: "LOGLEVEL = 4\r\n"))
+            {
+                // The update: a database of the zone's group with one more profile, its md5, and
+                // the instruction for this licence, zone 1 and group 1; a track beside them.
+                var group = Path.Combine(disk, Torrino.Shared.Common.Folders.DirUpdateOffline, "1");
+                Directory.CreateDirectory(group);
+                File.Copy(Path.Combine(server.Root, "groups", "1", "data.db"), Path.Combine(group, "data.db"));
+                using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(group, "data.db")))
+                {
+                    connection.Open();
+                    using (var command = new Mono.Data.Sqlite.SqliteCommand("INSERT INTO PROFILE (PROFILE_ID, NAME, PROFILETYPE_ID) VALUES (9, 'Offline', 1)", connection)) command.ExecuteNonQuery();
+                }
+                File.WriteAllText(Path.Combine(group, "data.db.md5"), Torrino.Shared.Utilities.Md5Sum.GetMd5Sum(Path.Combine(group, "data.db")) + "\tdata.db\n");
+                var instruction = System.Text.Encoding.ASCII.GetBytes("LICENCE\tZONE\tGROUP\n" + PlayerFolder.Licence + "\t1\t1\n");
+                new Torrino.Shared.Encryption.FileEncryption(Torrino.Shared.Common.Security.File.Token()).EncryptFile(instruction, Path.Combine(disk, "update.tmp"), Path.Combine(group, "update.txt"), Torrino.Shared.Common.Security.File.Token());
+                StandInServer.Tone(Path.Combine(disk, "Delta - From Disk.wav"), 5);
+
+                File.AppendAllText(player.File("config", "Download.conf"), "DEVICEFORUPDATEMOUNTPOINT = " + disk + "\r\nDEVICEMOUNTEDBYOS = True\r\n");
+                player.Conf("Channel1.conf", "AUDIOCARD = Default DirectSound Device\r\n");
+                player.Start("--service");
+                player.WaitForLog("USB update completed.", 120);
+
+                Assert.Equal("OK", File.ReadAllText(Path.Combine(disk, PlayerFolder.Licence)).Trim());
+                Assert.True(File.Exists(player.File("media", "Delta - From Disk.wav")));
+                using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + player.File("data", "1", "data.db")))
+                {
+                    connection.Open();
+                    using (var command = new Mono.Data.Sqlite.SqliteCommand("SELECT NAME FROM PROFILE WHERE PROFILE_ID = 9", connection)) Assert.Equal("Offline", command.ExecuteScalar());
+                }
+            }
+            Directory.Delete(disk, true);
+        }
+
         /// <summary>
         /// Opens the tray icon's menu at x, y and clicks its item.
         /// </summary>
@@ -195,7 +233,7 @@ namespace DownloadPlayer.Tests
             System.Threading.Thread.Sleep(1000);
         }
 
-        private static string X(string arguments)
+        internal static string X(string arguments)
         {
             var info = new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true };
             using (var process = Process.Start(info))
