@@ -17,6 +17,7 @@ namespace DownloadPlayer.Tests
     /// </summary>
     public sealed class VideoFixture : System.IDisposable
     {
+        public const string Alpha = "Alpha Band - First Song.wav";
         public const string Gamma = "Gamma Trio - Third Song.wav";
 
         public VideoFixture()
@@ -34,7 +35,7 @@ namespace DownloadPlayer.Tests
                                          "{\"Command\":\"ReloadTicker\",\"AssetId\":\"Beta Group - Second Song.wav\",\"Interrupt\":\"BETA\"}]" },
                     { "rss/feed.xml", "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Feed</title><item><title>First headline</title><description>One</description></item></channel></rss>" }
                 },
-                ("music/Alpha Band - First Song.wav", 30), ("music/Beta Group - Second Song.wav", 30), ("music/" + Gamma, 30));
+                ("music/" + Alpha, 30), ("music/Beta Group - Second Song.wav", 30), ("music/" + Gamma, 30));
             File.WriteAllText(Path.Combine(Server.Root, "tickers.json"), "[{\"TickerId\":1,\"TypeId\":1,\"Title\":\"News\",\"Text\":\"Welcome to the shop\"}," +
                                                                        "{\"TickerId\":2,\"TypeId\":2,\"Title\":\"Feed\",\"Text\":\"" + Server.Url + "rss/feed.xml\"}]");
             foreach (var (name, colour) in new[] { ("Blue", Color.Blue), ("Red", Color.Red) })
@@ -120,31 +121,44 @@ namespace DownloadPlayer.Tests
             StartTests.X("key --window " + window + " Escape");
             Assert.True(_video.Terminal.WaitForExit(60000));
             _video.Start();
+            _video.Player.WaitForRemote(2);
         }
 
         [Fact]
         public void InterruptsComeFromTheConsoleTheDisplayAndPlayedAssets()
         {
+            var window = _video.Window();
+            _video.Player.WaitForRemote();
             _video.Player.WaitForLog("Loading Interrupts 2");
+            var presses = new Dictionary<string, System.Action>
+            {
+                { "the key g in the display window", () => StartTests.X("key --window " + window + " g") },
+                { "g on the console", () => { _video.Terminal.StandardInput.Write("g"); _video.Terminal.StandardInput.Flush(); } }
+            };
+            foreach (var press in presses)
+            {
+                // A command may replace another not yet taken by the zone, so requests are repeated
+                // until they act. Alpha lasts 30 s: only the interrupt brings Gamma within 20 s.
+                PlayerFolder.Wait(() =>
+                {
+                    _video.Player.Remote("zone/1/command/PlayByFileName/" + System.Uri.EscapeDataString(VideoFixture.Alpha));
+                    System.Threading.Thread.Sleep(1000);
+                    var playing = _video.Status()["NowPlaying"];
+                    return (string)playing["FileName"] == VideoFixture.Alpha && (double)playing["PositionInSeconds"] < 5;
+                }, 30, "Alpha from its start");
+                PlayerFolder.Wait(() =>
+                {
+                    press.Value();
+                    System.Threading.Thread.Sleep(2000);
+                    return (string)_video.Status()["NowPlaying"]["FileName"] == VideoFixture.Gamma;
+                }, 20, "the interrupt's track after " + press.Key);
+            }
+            Assert.Contains("Interrupt key g", _video.Player.Log());
+
             // The serial device is not there: the daemon keeps trying to open it.
             _video.Player.WaitForLog("RS232Daemon Error Opening Port", 30);
             // The track Beta hands its interrupt text to the serial daemon when it plays.
             _video.Player.WaitForLog("RS232Daemon Input Change Request. BETA", 120);
-
-            _video.Player.WaitForRemote();
-            // A command may replace another not yet taken by the zone, so a key is pressed again until it acts.
-            foreach (var press in new System.Action[] { () => { _video.Terminal.StandardInput.Write("g"); _video.Terminal.StandardInput.Flush(); }, () => StartTests.X("key --window " + _video.Window() + " g") })
-            {
-                _video.Player.Remote("zone/1/command/PlayByFileName/" + System.Uri.EscapeDataString("Alpha Band - First Song.wav"));
-                PlayerFolder.Wait(() => (string)_video.Status()["NowPlaying"]["FileName"] != VideoFixture.Gamma, 20, "another track");
-                PlayerFolder.Wait(() =>
-                {
-                    press();
-                    System.Threading.Thread.Sleep(2000);
-                    return (string)_video.Status()["NowPlaying"]["FileName"] == VideoFixture.Gamma;
-                }, 30, "the interrupt's track");
-            }
-            Assert.Contains("Interrupt key g", _video.Player.Log());
         }
     }
 }

@@ -4098,8 +4098,9 @@ namespace Torrino.Shared.Player.App
                         return false;
                     }
                     channel.LogMessage("Interrupt request item " + interrupt, LogMode.Information, SourceThread.Player);
-                    channel.RequestCommand(interrupt);
-                    return true;
+                    // Run here on the zone thread: a command requested now would be completed, unrun,
+                    // with the InterruptKeyboard command that is running.
+                    return RunCommand(channel, new ChannelCommand(interrupt.CommandId, interrupt.Args()));
                 }
                 catch (Exception e)
                 {
