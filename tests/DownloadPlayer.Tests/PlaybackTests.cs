@@ -271,12 +271,14 @@ namespace DownloadPlayer.Tests
 
                 Assert.Equal("798", player.Post("zone/0/command/SetAllAudioAllocations", "[{\"Mode\":2,\"Name\":\"Default\",\"DeviceId\":1,\"ChannelId\":0,\"Allocated\":1}]"));
                 player.WaitForRemote(2);
-                Assert.Contains("VIDEOMODE = Bass", File.ReadAllText(player.File("config", "Channel1.conf")));
+                // The restarted player rewrites its settings as it starts.
+                PlayerFolder.Wait(() => PlayerFolder.Read(player.File("config", "Channel1.conf")).Contains("VIDEOMODE = Bass\r"), 30, "the Bass output");
                 player.WaitForLog("BASS_ChannelPlay() " + player.File("media"), 60);
 
                 Assert.Equal("798", player.Post("zone/0/command/SetAllAudioAllocations", "[{\"Mode\":3,\"Name\":\"ASIO Stand-in\",\"DeviceId\":0,\"ChannelId\":0,\"Allocated\":1}]"));
                 player.WaitForRemote(3);
-                Assert.Contains("VIDEOMODE = BassAsio", File.ReadAllText(player.File("config", "Channel1.conf")));
+                // The restarted player rewrites its settings as it starts.
+                PlayerFolder.Wait(() => PlayerFolder.Read(player.File("config", "Channel1.conf")).Contains("VIDEOMODE = BassAsio\r"), 30, "the BassAsio output");
                 player.WaitForLog("BASS_ASIO_ChannelGetFormat BASS_ASIO_FORMAT_FLOAT", 60);
                 PlayerFolder.Wait(() => (double)JObject.Parse(player.Remote("zone/1/command/Status"))["NowPlaying"]["PositionInSeconds"] > 1, 30, "the ASIO output to play");
             }
