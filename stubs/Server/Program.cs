@@ -188,19 +188,16 @@ app.MapGet("/rss/{name}", (string name) =>
     return File.Exists(file) ? Results.File(file, "application/rss+xml") : Results.NotFound();
 });
 
-app.MapPost("/admin/commands", async (HttpRequest request) =>
+// Queues the posted item, or each item of a posted array.
+async Task<IResult> EnqueueBody(ConcurrentQueue<JsonNode> queue, HttpRequest request)
 {
     var body = await Body(request);
-    foreach (var command in body is JsonArray list ? list.ToList() : new List<JsonNode> { body }) commands.Enqueue(command?.DeepClone());
+    foreach (var item in body is JsonArray list ? list.ToList() : new List<JsonNode> { body }) queue.Enqueue(item?.DeepClone());
     return Results.Ok();
-});
-app.MapPost("/admin/trackrequests/{zoneId:int}", async (int zoneId, HttpRequest request) =>
-{
-    var body = await Body(request);
-    var queue = trackRequests.GetOrAdd(zoneId, _ => new ConcurrentQueue<JsonNode>());
-    foreach (var track in body is JsonArray list ? list.ToList() : new List<JsonNode> { body }) queue.Enqueue(track?.DeepClone());
-    return Results.Ok();
-});
+}
+app.MapPost("/admin/commands", (HttpRequest request) => EnqueueBody(commands, request));
+app.MapPost("/admin/trackrequests/{zoneId:int}", (int zoneId, HttpRequest request) =>
+    EnqueueBody(trackRequests.GetOrAdd(zoneId, _ => new ConcurrentQueue<JsonNode>()), request));
 app.MapGet("/admin/snapshots", () => Json(snapshots));
 app.MapPost("/admin/rebuild", () =>
 {
