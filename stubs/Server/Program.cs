@@ -228,5 +228,6 @@ app.MapPost("/admin/pubsub/close", () =>
 
 app.MapFallback(() => Results.NotFound());
 
+app.Start();
 Console.WriteLine($"Stand-in server on http://127.0.0.1:{port}/ serving {root}");
-app.Run();
+app.WaitForShutdown();
