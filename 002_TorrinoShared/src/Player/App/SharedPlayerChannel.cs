@@ -2644,13 +2644,16 @@ namespace Torrino.Shared.Player.App
 
         private void CheckCommands()
         {
+            // Only the command taken here is completed below; one requested while it runs waits
+            // for the next tick.
+            var command = _channelCommand;
             try
             {
                 // The pending command runs while holding the lock. RequestCommand callers on other
                 // threads block until it finishes.
-                lock (_channelCommand.CommandLock)
+                lock (command.CommandLock)
                 {
-                    CheckCommandsUnlocked();
+                    CheckCommandsUnlocked(command);
                 }
             }
             catch (Exception e)
@@ -2661,24 +2664,24 @@ namespace Torrino.Shared.Player.App
             {
                 // The command is completed even after a failure, so a bad command is not run again
                 // on every tick.
-                lock (_channelCommand.CommandLock)
+                lock (command.CommandLock)
                 {
-                    _channelCommand.Complete();
+                    command.Complete();
                 }
             }
         }
         
-        private void CheckCommandsUnlocked()
+        private void CheckCommandsUnlocked(ChannelCommand command)
         {
             try
             {
-                switch (_channelCommand.Command)
+                switch (command.Command)
                 {
                     case PlayerCommands.None:
                         break;
                     default:
-                        LogMessage("Executing " + _channelCommand.Command + " with parameters " + _channelCommand.PrintParameters(), LogMode.Information, SourceThread.Player);
-                        RunCommand(this, _channelCommand);
+                        LogMessage("Executing " + command.Command + " with parameters " + command.PrintParameters(), LogMode.Information, SourceThread.Player);
+                        RunCommand(this, command);
                         break;
                 }
             }
@@ -4098,9 +4101,8 @@ namespace Torrino.Shared.Player.App
                         return false;
                     }
                     channel.LogMessage("Interrupt request item " + interrupt, LogMode.Information, SourceThread.Player);
-                    // Run here on the zone thread: a command requested now would be completed, unrun,
-                    // with the InterruptKeyboard command that is running.
-                    return RunCommand(channel, new ChannelCommand(interrupt.CommandId, interrupt.Args()));
+                    channel.RequestCommand(interrupt);
+                    return true;
                 }
                 catch (Exception e)
                 {
