@@ -168,11 +168,16 @@ app.MapPost("/waved/auth/token", async (HttpRequest request) =>
     wavedTokens[token] = venue;
     return Json(new JsonObject { ["token"] = token, ["token_type"] = "Bearer", ["active"] = true, ["venue"] = new JsonObject { ["venue_name"] = venue } });
 });
-app.MapGet("/waved/data/zones", (HttpRequest request) => !WavedToken(request) ? Results.StatusCode(401) : Json(new JsonObject
+app.MapGet("/waved/data/zones", (HttpRequest request) =>
 {
-    ["number_of_zones"] = WavedZones().Length, ["automated_zones"] = 0,
-    ["zones"] = new JsonArray(WavedZones().Select(z => (JsonNode)new JsonObject { ["zone_id"] = z, ["name"] = z }).ToArray())
-}));
+    if (!WavedToken(request)) return Results.StatusCode(401);
+    var zones = WavedZones();
+    return Json(new JsonObject
+    {
+        ["number_of_zones"] = zones.Length, ["automated_zones"] = 0,
+        ["zones"] = new JsonArray(zones.Select(z => (JsonNode)new JsonObject { ["zone_id"] = z, ["name"] = z }).ToArray())
+    });
+});
 app.MapGet("/waved/data/zones/{zoneId}/live", (string zoneId, HttpRequest request) =>
     !WavedToken(request) ? Results.StatusCode(401) : WavedZones().Contains(zoneId) ? FromFile(Path.Combine("waved", zoneId + ".json"), "{}") : Results.NotFound());
 

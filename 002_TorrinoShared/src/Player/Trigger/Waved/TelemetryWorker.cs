@@ -114,7 +114,7 @@ namespace Torrino.Shared.Player.Trigger.Waved
         {
             try
             {
-                _wavedConnection = new WavedSettings(_settings.WavedClientId,_settings.WavedSecret,_settings.WavedVenueId) { Address = _settings.WavedUrl };
+                _wavedConnection = new WavedSettings(_settings.WavedClientId,_settings.WavedSecret,_settings.WavedVenueId);
 
                 List<HttpHeader> headers = new List<HttpHeader>()
                 {
@@ -129,7 +129,7 @@ namespace Torrino.Shared.Player.Trigger.Waved
 
                 var json = JsonSerializer.Serialize(venue);
 
-                var result = _webClient.Request("POST", _wavedConnection.Address + WavedSettings.token, json, 30000,headers);
+                var result = _webClient.Request("POST", _settings.WavedUrl + WavedSettings.token, json, 30000,headers);
 
                 _tokenResponse = JsonSerializer.Deserialize<TokenResponse>(result);
                
@@ -141,7 +141,7 @@ namespace Torrino.Shared.Player.Trigger.Waved
                     new HttpHeader("Authorization","Bearer "+_tokenResponse.Token)
                 };
 
-                var zonesResult = _webClient.Request("GET", _wavedConnection.Address + WavedSettings.zones, "", 30000, headers);
+                var zonesResult = _webClient.Request("GET", _settings.WavedUrl + WavedSettings.zones, "", 30000, headers);
                 _zonesResponse = JsonSerializer.Deserialize<ZoneResponse>(zonesResult);
 
                  // Channel index 1 maps to the first zone. An index with no matching zone throws,
@@ -150,7 +150,7 @@ namespace Torrino.Shared.Player.Trigger.Waved
                 zone = _settings.Index - 1;
 
                 //Resolve the live-stream
-                var liveResult = _webClient.Request("GET", _wavedConnection.Address + WavedSettings.live.Replace(WavedSettings.ZoneParameter, _zonesResponse.Zones[zone].ZoneId), "", 30000, headers);
+                var liveResult = _webClient.Request("GET", _settings.WavedUrl + WavedSettings.live.Replace(WavedSettings.ZoneParameter, _zonesResponse.Zones[zone].ZoneId), "", 30000, headers);
                 _liveResponse = JsonSerializer.Deserialize<LiveResponse>(liveResult,true);
 
                 // For example, mood 6 and vibe 3 store result "9".

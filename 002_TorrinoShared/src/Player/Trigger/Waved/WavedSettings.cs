@@ -135,7 +135,6 @@ namespace Torrino.Shared.Player.Trigger.Waved
         /// The default base address of the three calls above (the channel setting WAVEDURL).
         /// </summary>
         public const string Url = "https://api3.waved.co/api/v1/";
-        public string Address { get; set; } = Url;
 
         public string ClientId { get; set; }
         public string ClientSecret { get; set; }
