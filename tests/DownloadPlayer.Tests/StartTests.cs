@@ -28,6 +28,12 @@ namespace DownloadPlayer.Tests
                 Assert.Contains("CHECKINSECONDS = 900", File.ReadAllText(player.File("config", "General.conf")));
                 Assert.Contains("CHECKMD5SUM = True", File.ReadAllText(player.File("config", "Download.conf")));
                 Assert.False(process.WaitForExit(2000));
+
+                // A restart command ends the desktop run, which starts the player again.
+                player.WaitForRemote();
+                Assert.Equal("821", player.Remote("zone/0/command/RestartPlayerSofware"));
+                Assert.True(process.WaitForExit(30000));
+                player.WaitForLog("Loading User Interface", 60, 2);
             }
         }
 
@@ -125,6 +131,7 @@ namespace DownloadPlayer.Tests
 
                 Assert.True(player.Start("--test").WaitForExit(30000));
                 player.WaitForOutput("Name: Zone 1");
+                player.WaitForOutput("Video:False");
 
                 Assert.True(player.Start("--cert").WaitForExit(30000));
                 player.WaitForOutput("Missing");
@@ -144,6 +151,15 @@ namespace DownloadPlayer.Tests
             using (var server = new StandInServer())
             using (var player = new PlayerFolder(server, registered: false))
             {
+                // The desktop run has no console to ask: it goes on without starting the player.
+                var desktop = player.Start("--multiple-instance");
+                desktop.StandardInput.Close();
+                player.WaitForLog("The player did not start.");
+                Assert.False(desktop.HasExited);
+                lock (player.Output) Assert.DoesNotContain("Install Code", player.Output.ToString());
+                desktop.Kill();
+                desktop.WaitForExit();
+
                 var process = player.Start("--service");
                 process.StandardInput.WriteLine("123456");
                 player.WaitForOutput("Incorrect code, no results were returned by the server.");

@@ -99,11 +99,12 @@ namespace DownloadPlayerWindows {
         }
 
         /// <summary>
-        /// Settings, registration when no licence key is configured, and the audio devices.
+        /// Settings, registration on the console run when no licence key is configured, and the
+        /// audio devices. The desktop and the service have no console to type an install code into.
         /// </summary>
         private static void Prepare() {
             DownloadPlayer.LoadSettings(_appPath);
-            if (string.IsNullOrEmpty(DownloadPlayer.GeneralSettings.LicenceKey)) {
+            if (DownloadPlayer.ModeRunAsService && string.IsNullOrEmpty(DownloadPlayer.GeneralSettings.LicenceKey)) {
                 IRegisterPlayer registration = new ConsolePinEntry();
                 registration.Register(DownloadPlayer.GeneralSettings.MachineKey);
             }
@@ -140,6 +141,10 @@ namespace DownloadPlayerWindows {
                 WebUI.Show();
             }
             if (!DownloadPlayer.ModeShutdownApp) {
+                // A command that ends the player (a restart) sets ModeShutdownApp: the loop ends, so
+                // that Main stops the player and restarts it as it does after the console run.
+                var shutdownCheck = new System.Windows.Forms.Timer { Interval = 1000, Enabled = true };
+                shutdownCheck.Tick += (sender, e) => { if (DownloadPlayer.ModeShutdownApp) Application.Exit(); };
                 Application.Run(new SystemTrayApp());
             }
         }

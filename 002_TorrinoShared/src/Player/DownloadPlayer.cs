@@ -1366,7 +1366,7 @@ public static class DownloadPlayer
                     Console.WriteLine("Id: " + zone.ZoneId);
                     Console.WriteLine("Name: " + zone.ZoneName);
                     Console.WriteLine("Audio: " + zone.HasAudio);
-                    Console.WriteLine("Video:" + zone.HasAudio);
+                    Console.WriteLine("Video:" + zone.HasVideo);
                 }
             }
             catch (Exception e)

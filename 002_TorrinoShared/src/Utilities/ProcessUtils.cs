@@ -19,7 +19,7 @@ namespace Torrino.Shared.Utilities
 			try {
 				var current = Process.GetCurrentProcess();
 				LogWriter.WriteLine("Check for existing process !" + current.Id + " name:" + current.ProcessName, LogMode.Verbose, SourceThread.System);
-				var processList = Process.GetProcesses();
+				var processList = Process.GetProcesses().Where(HasName).ToArray();
 
 				foreach (var pr in processList) {
 					LogWriter.WriteLine(pr.Id + " " + pr.ProcessName, LogMode.Debug, SourceThread.System);
@@ -43,6 +43,19 @@ namespace Torrino.Shared.Utilities
 				LogWriter.WriteLine(current.Id + " " + current.ProcessName + " not found.", LogMode.Verbose, SourceThread.System);
 				return true;
 			} catch {
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// A process that ended after the list was taken has no name to read: it is not a running
+		/// player. A name once read stays readable.
+		/// </summary>
+		private static bool HasName(Process process)
+		{
+			try {
+				return process.ProcessName != null;
+			} catch (InvalidOperationException) {
 				return false;
 			}
 		}
