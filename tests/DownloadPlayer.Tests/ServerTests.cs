@@ -64,8 +64,13 @@ namespace DownloadPlayer.Tests
         [Fact]
         public void MediaAreDownloadedCheckedAndTheDistributionReported()
         {
+            // A later round of the downloader keeps what the first fetched.
+            _start.Player.WaitForLog("Downloads Complete.", 120, 2);
             foreach (var file in new[] { "music/Alpha Band - First Song.wav", "music/Beta Group - Second Song.wav", "adverts/Shop Sale.wav" })
+            {
                 Assert.Equal(File.ReadAllBytes(Path.Combine(_start.Server.Root, "content", file)), File.ReadAllBytes(_start.Player.File("media", file)));
+                Assert.Equal(1, PlayerFolder.Occurrences(_start.Player.Log(), "Downloading " + Path.GetFileName(file)));
+            }
             var statuses = _start.Server.Get("admin/distribution");
             Assert.Contains("\"DistributionProjectStatus\":4", statuses);
             Assert.Contains("\"DistributionProjectStatus\":11", statuses);
@@ -78,11 +83,14 @@ namespace DownloadPlayer.Tests
         public void EncryptedMediaAreStoredAsXFilesAndPlayedFromTheCache()
         {
             using (var server = new StandInServer())
-            using (var player = new PlayerFolder(server, general: "ENCRYPT = True\r\n"))
+            using (var player = new PlayerFolder(server, general: "ENCRYPT = True\r\nAUTOCONFIGURE = False\r\n"))
             {
-                player.Conf("Channel1.conf", "RAMDISKPATH = " + player.File("ram") + "\r\n");
+                player.Conf("Channel1.conf", "RAMDISKPATH = " + player.File("ram") + "\r\nVIDEOMODE = Bass\r\nAUDIOCARD = Default\r\n");
                 player.Start("--service");
-                player.WaitForLog("Downloads Complete.", 90);
+                // Each file is fetched once and kept by a later round of the downloader.
+                player.WaitForLog("Downloads Complete.", 150, 2);
+                Assert.Equal(1, PlayerFolder.Occurrences(player.Log(), "Downloading Alpha Band - First Song.wav"));
+                Assert.Contains("\"DistributionProjectStatus\":11", server.Get("admin/distribution"));
                 var stored = player.File("media", "music", "Alpha Band - First Song.wav.x");
                 var original = File.ReadAllBytes(Path.Combine(server.Root, "content", "music", "Alpha Band - First Song.wav"));
                 Assert.False(File.Exists(player.File("media", "music", "Alpha Band - First Song.wav")));
@@ -90,6 +98,7 @@ namespace DownloadPlayer.Tests
 
                 // The next track is decrypted into the zone's cache and plays.
                 player.WaitForLog("\tPlayback\t1\tMusic", 60, 3);
+                PlayerFolder.Wait(() => (double)Newtonsoft.Json.Linq.JObject.Parse(player.Remote("zone/1/command/Status"))["NowPlaying"]["PositionInSeconds"] > 1, 30, "the track to play");
                 var cached = Directory.GetFiles(player.File("ram", "1"));
                 Assert.NotEmpty(cached);
                 Assert.Contains(cached, c => File.ReadAllBytes(c).SequenceEqual(File.ReadAllBytes(Path.Combine(server.Root, "content", "music", Path.GetFileName(c)))));

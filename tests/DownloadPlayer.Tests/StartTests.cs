@@ -207,20 +207,28 @@ namespace DownloadPlayer.Tests
             using (var server = new StandInServer())
             using (var player = new PlayerFolder(server, general: "LOGLEVEL = 4\r\n"))
             {
-                // The update: a database of the zone's group with one more profile, its md5, and
-                // the instruction for this licence, zone 1 and group 1; a track beside them.
+                // The update: a database of the zone's group whose only music is a track that the
+                // server doesn't have, its md5, and the instruction for this licence, zone 1 and
+                // group 1; the track beside them.
                 var group = Path.Combine(disk, Torrino.Shared.Common.Folders.DirUpdateOffline, "1");
                 Directory.CreateDirectory(group);
                 File.Copy(Path.Combine(server.Root, "groups", "1", "data.db"), Path.Combine(group, "data.db"));
+                var track = Path.Combine(disk, "Delta - From Disk.wav");
+                StandInServer.Tone(track, 5);
                 using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(group, "data.db")))
                 {
                     connection.Open();
-                    using (var command = new Mono.Data.Sqlite.SqliteCommand("INSERT INTO PROFILE (PROFILE_ID, NAME, PROFILETYPE_ID) VALUES (9, 'Offline', 1)", connection)) command.ExecuteNonQuery();
+                    using (var command = new Mono.Data.Sqlite.SqliteCommand("DELETE FROM PLAYLIST; INSERT INTO PLAYLIST VALUES (1, 9, 1, 1); INSERT INTO LIBRARY SELECT 9, 'From Disk', 'Delta', GENRE1, GENRE1_ID, ERA, 5, 5000, 'Delta - From Disk', ARTIST_ID, BPM, " +
+                        "'Delta - From Disk.wav', PATH, HASAUDIO, HASVIDEO, $length, MEDIATYPE_ID, LOGPLAY, HASARTWORK, $hash FROM LIBRARY WHERE TRACK_ID = 1", connection))
+                    {
+                        command.Parameters.AddWithValue("$length", new FileInfo(track).Length);
+                        command.Parameters.AddWithValue("$hash", Torrino.Shared.Utilities.Md5Sum.GetMd5Sum(track));
+                        command.ExecuteNonQuery();
+                    }
                 }
                 File.WriteAllText(Path.Combine(group, "data.db.md5"), Torrino.Shared.Utilities.Md5Sum.GetMd5Sum(Path.Combine(group, "data.db")) + "\tdata.db\n");
                 var instruction = System.Text.Encoding.ASCII.GetBytes("LICENCE\tZONE\tGROUP\n" + PlayerFolder.Licence + "\t1\t1\n");
                 new Torrino.Shared.Encryption.FileEncryption(Torrino.Shared.Common.Security.File.Token()).EncryptFile(instruction, Path.Combine(disk, "update.tmp"), Path.Combine(group, "update.txt"), Torrino.Shared.Common.Security.File.Token());
-                StandInServer.Tone(Path.Combine(disk, "Delta - From Disk.wav"), 5);
 
                 File.AppendAllText(player.File("config", "Download.conf"), "DEVICEFORUPDATEMOUNTPOINT = " + disk + "\r\nDEVICEMOUNTEDBYOS = True\r\n");
                 player.Conf("Channel1.conf", "AUDIOCARD = Default DirectSound Device\r\n");
@@ -228,12 +236,14 @@ namespace DownloadPlayer.Tests
                 player.WaitForLog("USB update completed.", 120);
 
                 Assert.Equal("OK", File.ReadAllText(Path.Combine(disk, PlayerFolder.Licence)).Trim());
-                Assert.True(File.Exists(player.File("media", "Delta - From Disk.wav")));
                 using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + player.File("data", "1", "data.db")))
                 {
                     connection.Open();
-                    using (var command = new Mono.Data.Sqlite.SqliteCommand("SELECT NAME FROM PROFILE WHERE PROFILE_ID = 9", connection)) Assert.Equal("Offline", command.ExecuteScalar());
+                    using (var command = new Mono.Data.Sqlite.SqliteCommand("SELECT TITLE FROM LIBRARY WHERE TRACK_ID = 9", connection)) Assert.Equal("From Disk", command.ExecuteScalar());
                 }
+                // The downloader moves the track from the media root into its folder, keeps it and plays it.
+                player.WaitForLog("Music Delta, From Disk", 120);
+                Assert.True(File.Exists(player.File("media", "music", "Delta - From Disk.wav")));
             }
             Directory.Delete(disk, true);
         }

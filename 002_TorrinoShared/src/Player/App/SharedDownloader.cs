@@ -687,6 +687,16 @@ namespace Torrino.Shared.Player.App
         }
 
         /// <summary>
+        /// The file a media asset is kept in: with encryption on, its encrypted copy when there is
+        /// one (the downloader stores music and adverts so, and the delete check encrypts the rest).
+        /// </summary>
+        private static string StoredFile(string path)
+        {
+            var encrypted = path + Security.File.Extension();
+            return DownloadPlayer.GeneralSettings.EncryptionEnabled && File.Exists(encrypted) ? encrypted : path;
+        }
+
+        /// <summary>
         /// Counts listed files that are missing from the media folder. Zero means the channel is
         /// complete.
         /// </summary>
@@ -696,7 +706,7 @@ namespace Torrino.Shared.Player.App
             foreach (TrackInfo asset in assets)
             {
                 var path = Path.Combine(DownloadPlayer.GeneralSettings.MediaPath, asset.FileName);
-                if (!File.Exists(path))
+                if (!File.Exists(StoredFile(path)))
                 {
                     result++;
                 }
@@ -973,7 +983,7 @@ namespace Torrino.Shared.Player.App
                 }
                 // Any of the steps above may already have produced the file, and in that case no
                 // download happens.
-                if (!File.Exists(destinationFile))
+                if (!File.Exists(StoredFile(destinationFile)))
                 {
                     LogMessage("Downloading " + assetName, LogMode.Information, SourceThread.Downloader);
 
@@ -1301,7 +1311,7 @@ namespace Torrino.Shared.Player.App
                 {
                     if (!MasterDownloads.Contains(download))
                     {
-                        var targetPath = Path.Combine(DownloadPlayer.GeneralSettings.MediaPath, download.FileName);
+                        var targetPath = StoredFile(Path.Combine(DownloadPlayer.GeneralSettings.MediaPath, download.FileName));
                         if (!IsWithinFolder(DownloadPlayer.GeneralSettings.MediaPath, targetPath))
                         {
                             LogMessage("Skipping " + download.FileName + ", path outside media folder.", LogMode.Warning, SourceThread.Downloader);
@@ -1536,7 +1546,7 @@ namespace Torrino.Shared.Player.App
                         }
                         // Strips the media path and normalises separators so the on-disk path
                         // takes the same relative form as TrackInfo.FileName in the lookup.
-                        string fileName = fi.Substring(DownloadPlayer.GeneralSettings.MediaPath.Length).Replace('\\', '/');
+                        string fileName = fi.Substring(DownloadPlayer.GeneralSettings.MediaPath.Length).Replace('\\', '/').TrimStart('/');
                         if (fileLookup.IndexOf("<" + fileName.ToLower() + ">", StringComparison.Ordinal) == -1)
                         {
                             try
