@@ -240,7 +240,14 @@ namespace Azure.Messaging.WebPubSub.Clients
                         if (result.MessageType == WebSocketMessageType.Close) return;
                         text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                     } while (!result.EndOfMessage);
-                    await Dispatch(JObject.Parse(text.ToString())).ConfigureAwait(false);
+                    try
+                    {
+                        await Dispatch(JObject.Parse(text.ToString())).ConfigureAwait(false);
+                    }
+                    catch (Exception)
+                    {
+                        // A handler's failure is the handler's: the client goes on receiving.
+                    }
                 }
             }
             catch (Exception e)

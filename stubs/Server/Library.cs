@@ -164,10 +164,12 @@ INSERT INTO MEDIATYPE VALUES (1, 'Music'), (2, 'Advert'), (3, 'Video'), (5, 'Ima
         // The player leaves the styles Advert and Visual out of the music it picks by tempo.
         var style = mediaType == 2 ? "Advert" : mediaType >= 3 ? "Visual" : "Pop";
 
+        // REFERENCE is the file name without its extension: the player keeps ratings under that
+        // name and the jukebox sends it as a number, so jukebox media are named by number.
         Execute(connection, @"INSERT INTO LIBRARY VALUES ($id, $title, $artist, $style, 1, '2000', $duration, $durationMs, $reference, $artistId, 120,
                               $file, $path, $audio, $video, $length, $mediaType, 0, 0, $hash)",
             ("$id", trackId), ("$title", title), ("$artist", artist), ("$style", style), ("$duration", (int)Math.Round(duration.TotalSeconds)),
-            ("$durationMs", (int)duration.TotalMilliseconds), ("$reference", trackId.ToString()), ("$artistId", artist.Aggregate(17, (h, c) => (h * 31 + c) % 100000)),
+            ("$durationMs", (int)duration.TotalMilliseconds), ("$reference", name), ("$artistId", artist.Aggregate(17, (h, c) => (h * 31 + c) % 100000)),
             ("$file", Path.GetFileName(file)), ("$path", folder), ("$audio", mediaType <= 3 ? 1 : 0), ("$video", mediaType is 3 or 5 ? 1 : 0),
             ("$length", new FileInfo(file).Length), ("$mediaType", mediaType), ("$hash", Md5(file)));
     }

@@ -15,10 +15,11 @@ namespace DownloadPlayer.Tests
     /// </summary>
     public sealed class ConnectedFixture : IDisposable
     {
-        // The stand-in numbers the files in path order: adverts first, then music.
+        // The stand-in numbers the files in path order: adverts first, then music. The jukebox
+        // sends a track's reference, its file name, as a number: the music is named by its id.
         public static readonly Dictionary<string, int> TrackIds = new Dictionary<string, int>
         {
-            { "Alpha Band - First Song.wav", 4 }, { "Beta Group - Second Song.wav", 5 }, { "Gamma Trio - Third Song.wav", 6 }
+            { "4.wav", 4 }, { "5.wav", 5 }, { "6.wav", 6 }
         };
 
         public ConnectedFixture()
@@ -33,7 +34,7 @@ namespace DownloadPlayer.Tests
                     { "adverts.json", "[" + Advert("Sunny Spot", 40) + "," + Advert("Rainy Spot", 80) + "," + Advert("Broken Spot", 120) + "]" },
                     { "waved/venue-zone.json", "{\"mood\":{\"index\":1},\"vibe\":{\"level\":1}}" }
                 },
-                ("music/Alpha Band - First Song.wav", 30), ("music/Beta Group - Second Song.wav", 30), ("music/Gamma Trio - Third Song.wav", 30),
+                ("music/4.wav", 30), ("music/5.wav", 30), ("music/6.wav", 30),
                 ("adverts/Broken Spot.wav", 4), ("adverts/Rainy Spot.wav", 4), ("adverts/Sunny Spot.wav", 4));
             Player = new PlayerFolder(Server, general: "LOGLEVEL = 4\r\n");
             Player.Conf("Channel1.conf", "AUDIOCARD = Default DirectSound Device\r\nJUKEBOX = True\r\nGETTELEMETRYINSECONDS = 5\r\n" +
@@ -85,6 +86,9 @@ namespace DownloadPlayer.Tests
 
             _connected.Server.Post("admin/pubsub/groups/" + group, "not a request");
             _connected.Player.WaitForLog("Client_GroupMessageReceived Newtonsoft.Json", 20);
+            // The connection goes on: the next request acts at once.
+            _connected.Server.Post("admin/pubsub/groups/" + group, "{\"Command\":\"Volume\",\"ChannelIndex\":1,\"Arguments\":[\"55\"]}");
+            PlayerFolder.Wait(() => (int)_connected.Status()["Volume"] == 55, 10, "the request after the malformed one");
 
             _connected.Server.Post("admin/pubsub/close", "");
             _connected.Player.WaitForLog("Client_Disconnected", 20);

@@ -212,8 +212,10 @@ namespace DownloadPlayer.Tests
 
             Assert.Equal("723", Command("Rating/" + Uri.EscapeDataString(Alpha) + "/true/true"));
             PlayerFolder.Wait(() => JArray.Parse(Command("SubmitCurrentPlaylist")).Any(t => (string)t["FileName"] == Alpha && (bool)t["Favorite"]), 10, "the favourite");
+            Assert.Contains(JArray.Parse(Command("UserFavourites")), t => (string)t["FileName"] == Alpha);
             Assert.Equal("723", Command("Rating/" + Uri.EscapeDataString(Gamma) + "/false/false"));
             PlayerFolder.Wait(() => JArray.Parse(Command("SubmitCurrentPlaylist")).Any(t => (string)t["FileName"] == Gamma && !(bool)t["Enabled"]), 10, "the disabled track");
+            Assert.Contains(JArray.Parse(Command("UserDisabled")), t => (string)t["FileName"] == Gamma);
             Assert.Equal("723", Command("Rating/" + Uri.EscapeDataString(Gamma) + "/true/false"));
             PlayerFolder.Wait(() => JArray.Parse(Command("SubmitCurrentPlaylist")).All(t => (bool)t["Enabled"]), 10, "the track enabled again");
 

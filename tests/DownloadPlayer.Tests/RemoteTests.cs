@@ -81,6 +81,8 @@ namespace DownloadPlayer.Tests
             Assert.Equal("[\"Zone 1\",\"Zone 2\"]", _remote.Player.Remote("zone/0/command/Zones"));
             Assert.Equal("102", _remote.Player.Remote("zone/1/command/Pause"));
             Assert.Equal("101", _remote.Player.Remote("zone/1/command/Play"));
+            Assert.Equal("800", _remote.Player.Post("zone/0/command/SetScreens", "[{\"Index\":2,\"Allocated\":2}]"));
+            PlayerFolder.Wait(() => PlayerFolder.Read(_remote.Player.File("config", "Channel2.conf")).Contains("SCREENINDEX = 2\r"), 10, "the saved screen");
 
             Assert.Contains("403 Forbidden: Failed to parse request.", Get("/v1/remote/zone/1/command/Status?0000000000", out var status));
             Assert.Equal(HttpStatusCode.Forbidden, status);
@@ -169,6 +171,19 @@ namespace DownloadPlayer.Tests
             Assert.Contains("Zone 2", new SystemApi(settings, SourceThread.RemoteClient).Channels().Channels);
             Assert.Contains(new DownloadApi(settings, SourceThread.RemoteClient).Logs(), l => l.Message == "Downloads Complete.");
             Assert.Equal("Zone 2", new RemoteClient(settings, SourceThread.RemoteClient).GetMusicZoneStatus(2).Name);
+
+            // Ratings and user playlists reach the player with their values in the path, in the
+            // order that it reads them.
+            var file = channel.Playlist(2)[0].FileName;
+            channel.Rating(2, file, true, false);
+            PlayerFolder.Wait(() => JArray.Parse(_remote.Player.Remote("zone/2/command/UserFavourites")).Any(t => (string)t["FileName"] == file), 10, "the favourite");
+            // The zone takes one command at a time: each step waits for the one before.
+            _remote.Player.Remote("zone/2/command/CreateUserPlaylist/Mix");
+            PlayerFolder.Wait(() => Directory.Exists(_remote.Player.File("playlists", "2", "Mix")), 10, "the user playlist");
+            channel.SavePlaylist(2, "Mix", new[] { Path.GetFileNameWithoutExtension(file) });
+            PlayerFolder.Wait(() => Directory.GetFiles(_remote.Player.File("playlists", "2", "Mix")).Length > 0, 10, "the saved user playlist");
+            channel.LoadUserPlaylist(2, "Mix", true, false);
+            PlayerFolder.Wait(() => channel.Status(2).Playlist == "Mix", 10, "the loaded user playlist");
 
             // The server has no SubmitSystemInformation command: the client gets no answer.
             Assert.Null(new ServerApi(settings, SourceThread.RemoteClient).Status());

@@ -1081,6 +1081,7 @@ namespace Torrino.Shared.Player.App
                             DownloadPlayer.Channels[output.Allocated].Settings.ScreenIndex = output.Index;
                             DownloadPlayer.Channels[output.Allocated].RequestCommand(PlayerCommands.SaveSettings, Array.Empty<object>());
                         }
+                        message.Add(channelIndex, PlayerMessages.CommandExecuted, Convert.ToString(request.Command));
                         break;
                     }
 

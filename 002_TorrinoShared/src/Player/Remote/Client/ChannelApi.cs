@@ -168,7 +168,7 @@ namespace Torrino.Shared.Player.Remote.Client
 
         public void LoadEventPlaylist(int index, string name, bool nowNext, bool shuffle)
         {
-            Command(index, PlayerCommands.LoadPlaylist, name, nowNext, shuffle);
+            Command(index, PlayerCommands.LoadPlaylist, new object[] { name, nowNext, shuffle });
         }
 
         /// <summary>
@@ -178,17 +178,17 @@ namespace Torrino.Shared.Player.Remote.Client
         /// </summary>
         public void LoadEventPlaylist(int index, string name, bool nowNext, bool shuffle, ProfileResumeType resumeType, string resumePlaylistTime, bool repeat)
         {
-            Command(index, PlayerCommands.LoadPlaylist, name, nowNext, shuffle, resumeType, resumePlaylistTime, repeat);
+            Command(index, PlayerCommands.LoadPlaylist, new object[] { name, nowNext, shuffle, resumeType, resumePlaylistTime, repeat });
         }
 
         public void LoadUserPlaylist(int index, string name, bool nowNext, bool shuffle)
         {
-            Command(index, PlayerCommands.PlayUserPlaylist, name, nowNext, shuffle);
+            Command(index, PlayerCommands.PlayUserPlaylist, new object[] { name, nowNext, shuffle });
         }
 
         public void LoadUserPlaylist(int index, string name, bool nowNext, bool shuffle, ProfileResumeType resumeType, string resumePlaylistTime, bool repeat)
         {
-            Command(index, PlayerCommands.PlayUserPlaylist, name, nowNext, shuffle, resumeType, resumePlaylistTime, repeat);
+            Command(index, PlayerCommands.PlayUserPlaylist, new object[] { name, nowNext, shuffle, resumeType, resumePlaylistTime, repeat });
         }
 
         public void SavePlaylist(int index, string name, string[] tracks)
@@ -220,7 +220,8 @@ namespace Torrino.Shared.Player.Remote.Client
         
         public void Rating(int index, string reference, bool favourite, bool enabled)
         {
-            Command(index, PlayerCommands.RatingChange, reference, favourite, enabled);
+            // The player reads the track, then enabled, then favourite.
+            Command(index, PlayerCommands.RatingChange, new object[] { reference, enabled, favourite });
         }
         
         #endregion
