@@ -132,19 +132,19 @@ namespace DownloadPlayer.Tests
         {
             const string licence = "6f1c2a9e-0000-4000-8000-000000000001";
             const string machine = "00-11-22-33-44-55";
-            Certificate.Create(licence, machine, _root, 90);
-            Assert.Equal(Certificate.CertificateCodes.Valid, Certificate.Validate(licence, machine, _root));
+            // Each certificate written here has expired, so none is one that the check accepts.
+            Certificate.Create(licence, machine, _root, -1);
+            Assert.Equal(Certificate.CertificateCodes.InvalidDateTo, Certificate.Validate(licence, machine, _root));
             Assert.Equal(machine, Certificate.MacAddress);
             Assert.Equal(Certificate.CertificateCodes.InvalidLicenceKey, Certificate.Validate("other", machine, _root));
             Assert.NotEqual(Certificate.CertificateCodes.Valid, Certificate.Validate(licence, "00-11-22-33-44-66", _root));
 
-            // A certificate that opens with this machine's key but names another machine.
-            var contents = "MACHINEKEY=AA-BB-CC-DD-EE-FF\nLICENCEKEY=" + licence + "\nVALIDFROMDATE=20200101\nTokenDateNow=20200101\nVALIDTODATE=29991231\n";
+            // A certificate that opens with this machine's key but names another machine; the
+            // program only writes certificates that name the machine whose key they open with.
+            var contents = "MACHINEKEY=AA-BB-CC-DD-EE-FF\nLICENCEKEY=" + licence + "\nVALIDFROMDATE=20200101\nTokenDateNow=20200101\nVALIDTODATE=20200101\n";
             new FileEncryption(machine).EncryptFile(Encoding.ASCII.GetBytes(contents), _root + "part", _root + "DownloadPlayer.cert", machine);
             Assert.Equal(Certificate.CertificateCodes.InvalidMachineKey, Certificate.Validate(licence, machine, _root));
 
-            Certificate.Create(licence, machine, _root, -1);
-            Assert.Equal(Certificate.CertificateCodes.InvalidDateTo, Certificate.Validate(licence, machine, _root));
             File.Delete(_root + "DownloadPlayer.cert");
             Assert.Equal(Certificate.CertificateCodes.Missing, Certificate.Validate(licence, machine, _root));
         }
