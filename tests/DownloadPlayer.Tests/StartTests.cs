@@ -28,12 +28,6 @@ namespace DownloadPlayer.Tests
                 Assert.Contains("CHECKINSECONDS = 900", File.ReadAllText(player.File("config", "General.conf")));
                 Assert.Contains("CHECKMD5SUM = True", File.ReadAllText(player.File("config", "Download.conf")));
                 Assert.False(process.WaitForExit(2000));
-
-                // A restart command ends the desktop run, which starts the player again.
-                player.WaitForRemote();
-                Assert.Equal("821", player.Remote("zone/0/command/RestartPlayerSofware"));
-                Assert.True(process.WaitForExit(30000));
-                player.WaitForLog("Loading User Interface", 60, 2);
             }
         }
 
@@ -187,10 +181,12 @@ namespace DownloadPlayer.Tests
                     // The window's browser loads the page of the local remote control.
                     player.WaitForLog("index.html", 30);
                     Assert.Contains("http sending : " + player.File("app"), player.Log());
-                    // The maximized web window covers the tray; no window manager keeps the panel on top.
-                    X("windowraise " + panel);
-                    Menu(x, y, 1);
+                    // A restart command ends the desktop run as Exit does (a tray icon left shown keeps
+                    // Mono's process alive), and the player starts again with its icon.
+                    Assert.Equal("821", player.Remote("zone/0/command/RestartPlayerSofware"));
                     Assert.True(process.WaitForExit(30000));
+                    player.WaitForRemote(2);
+                    PlayerFolder.Wait(() => { Menu(x, y, 1); return player.Running().Count == 0; }, 30, "Exit to end the player");
                     Assert.Contains("Downloader\t0\tStop", player.Log());
                 }
                 finally

@@ -141,10 +141,6 @@ namespace DownloadPlayerWindows {
                 WebUI.Show();
             }
             if (!DownloadPlayer.ModeShutdownApp) {
-                // A command that ends the player (a restart) sets ModeShutdownApp: the loop ends, so
-                // that Main stops the player and restarts it as it does after the console run.
-                var shutdownCheck = new System.Windows.Forms.Timer { Interval = 1000, Enabled = true };
-                shutdownCheck.Tick += (sender, e) => { if (DownloadPlayer.ModeShutdownApp) Application.Exit(); };
                 Application.Run(new SystemTrayApp());
             }
         }

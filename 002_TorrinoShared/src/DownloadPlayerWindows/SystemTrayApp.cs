@@ -33,6 +33,16 @@ namespace DownloadPlayerWindows {
                     ContextMenu = trayMenu,
                     Visible = true
                 };
+                // A command that ends the player (a restart) sets ModeShutdownApp: the icon is hidden
+                // and the loop ends as Exit does, so that Main stops the player and restarts it as it
+                // does after the console run.
+                var shutdownCheck = new Timer { Interval = 1000, Enabled = true };
+                shutdownCheck.Tick += (sender, e) => {
+                    if (DownloadPlayer.ModeShutdownApp) {
+                        trayIcon.Visible = false;
+                        Application.Exit();
+                    }
+                };
             } catch (Exception ex) {
                 LogWriter.WriteLine("SystemTray " + ex.Message, LogMode.Error, SourceThread.Ui);
             }
