@@ -186,8 +186,9 @@ namespace DownloadPlayer.Tests
                     Assert.Equal("821", player.Remote("zone/0/command/RestartPlayerSofware"));
                     Assert.True(process.WaitForExit(30000));
                     player.WaitForRemote(2);
+                    var stops = PlayerFolder.Occurrences(player.Log(), "Downloader\t0\tStop");
                     PlayerFolder.Wait(() => { Menu(x, y, 1); return player.Running().Count == 0; }, 30, "Exit to end the player");
-                    Assert.Contains("Downloader\t0\tStop", player.Log());
+                    Assert.True(PlayerFolder.Occurrences(player.Log(), "Downloader\t0\tStop") > stops);
                 }
                 finally
                 {
