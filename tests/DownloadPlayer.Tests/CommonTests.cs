@@ -152,7 +152,7 @@ namespace DownloadPlayer.Tests
         [Fact]
         public void SettingsFilesAreWrittenAndReadBack()
         {
-            var general = new GeneralSettings(_root) { LicenceKey = "key-1", HttpPort = "18080", LogLevel = 5 };
+            var general = new GeneralSettings(_root) { LicenceKey = "key-1", HttpPort = "18080", HttpDomain = "player.local", LogLevel = 5 };
             general.Write();
             var download = new DownloadSettings(_root) { AlternateUrl = "http://127.0.0.1:5000", ProxyPassword = "secret", DownloadDatabaseFromAltDownloadUrl = true };
             download.Write();
@@ -164,6 +164,7 @@ namespace DownloadPlayer.Tests
             var general2 = new GeneralSettings(_root);
             Assert.Equal("key-1", general2.LicenceKey);
             Assert.Equal("18080", general2.HttpPort);
+            Assert.Equal("player.local", general2.HttpDomain);
             Assert.Equal(5, general2.LogLevel);
             var download2 = new DownloadSettings(_root);
             Assert.Equal("http://127.0.0.1:5000", download2.AlternateUrl);

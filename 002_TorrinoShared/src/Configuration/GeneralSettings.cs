@@ -212,6 +212,7 @@ namespace Torrino.Shared.Configuration
                     StartupParams = Convert.ToString(configFile.Get("STARTUPPARAMS", ""));
                     Password = Convert.ToString(configFile.Get("PASSWORD", ""));
                     HttpIp = Convert.ToString(configFile.Get("HTTPDIP", "127.0.0.1"));
+                    HttpDomain = Convert.ToString(configFile.Get("HTTPDOMAIN", ""));
                     HttpPort = Convert.ToString(configFile.Get("HTTPDPORT", "8080"));
                     HttpdAutoStart = Convert.ToBoolean(configFile.Get("HTTPDENABLED", "False"));
                     HttpdAuthorisationNumber = Convert.ToString(configFile.Get("HTTPDAUTHCODE", "1234567890"));
