@@ -5,6 +5,7 @@ using Torrino.Shared.Web.Api;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Ports;
 using System.Net.NetworkInformation;
 using System.Reflection;
@@ -81,11 +82,11 @@ namespace Torrino.Shared.Configuration
                 }
                 else
                 {
-                    // Convert.ChangeType parses strings with the current culture and throws on
+                    // Convert.ChangeType parses strings with the invariant culture and throws on
                     // values it cannot convert, such as "abc" into int. Either way the result is
                     // false.
-                    var val = Convert.ChangeType(value, propertyInfo.PropertyType);
-                    if (!propertyInfo.GetValue(settings, null).Equals(val))
+                    var val = Convert.ChangeType(value, propertyInfo.PropertyType, CultureInfo.InvariantCulture);
+                    if (!object.Equals(propertyInfo.GetValue(settings, null), val))
                     {
                         LogWriter.WriteLine(0, propertyName + " value changed to " + value, LogMode.Verbose, SourceThread.Player);
                         propertyInfo.SetValue(settings, val, null);
