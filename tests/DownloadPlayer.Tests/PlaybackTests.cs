@@ -11,7 +11,8 @@ namespace DownloadPlayer.Tests
 {
     /// <summary>
     /// A zone whose schedule changes while it plays: a second music profile starts 100 s after the
-    /// start, an interval advert is due at 45 s and a timed message at 75 s.
+    /// start (its row comes first in the database), an interval advert is due at 45 s and a timed
+    /// message at 75 s.
     /// </summary>
     public sealed class ScheduleFixture : IDisposable
     {
@@ -21,7 +22,7 @@ namespace DownloadPlayer.Tests
             string At(int seconds) => Start.AddSeconds(seconds).ToString("HH:mm:ss");
             Server = new StandInServer(new Dictionary<string, string>
                 {
-                    { "profiles.json", "[{\"Name\":\"Early\",\"StartTime\":\"00:00:00\",\"Folder\":\"music\",\"PlayOrder\":\"1\"},{\"Name\":\"Later\",\"StartTime\":\"" + At(100) + "\",\"Folder\":\"later\",\"PlayOrder\":\"1\"}]" },
+                    { "profiles.json", "[{\"Name\":\"Later\",\"StartTime\":\"" + At(100) + "\",\"Folder\":\"later\",\"PlayOrder\":\"1\"},{\"Name\":\"Early\",\"StartTime\":\"00:00:00\",\"Folder\":\"music\",\"PlayOrder\":\"1\"}]" },
                     { "adverts.json", "[{\"File\":\"adverts/Interval Spot.wav\",\"Timed\":false,\"Times\":[\"" + At(45) + "\"]},{\"File\":\"adverts/Timed Message.wav\",\"Timed\":true,\"Times\":[\"" + At(75) + "\"]}]" }
                 },
                 ("music/Alpha Band - First Song.wav", 16), ("music/Beta Group - Second Song.wav", 18), ("music/Gamma Trio - Third Song.wav", 14),

@@ -144,9 +144,13 @@ namespace Torrino.Shared.Database
 
                 using (SqliteDataReader dbReader = _dbCommand.ExecuteReader())
                 {
-                    // The reader is read straight from its initial position. If that fails,
-                    // control goes to the InvalidOperationException handler below, which returns
-                    // -1.
+                    // The first row is read. When there is no row, -1 is returned.
+                    if (!dbReader.Read())
+                    {
+                        LogWriter.WriteLine(ChannelIndex,"Database using normal generation.", LogMode.Information, SourceThread.Player);
+                        return -1;
+                    }
+
                     var dailyId = dbReader["playlistid"].ToString();
 
                     // A NULL or empty playlistid also returns -1, the same result as when no row
@@ -234,16 +238,16 @@ namespace Torrino.Shared.Database
                         // and the whole timetable becomes null through the catch below.
                         ProfileItem play = LoadProfileItem(dbReader);
                         
-                        if (AddProfile(play,date))
+                        if (AddProfile(play,date) && !playProfiles.Exists(p => p.StartDate > play.StartDate))
                         {
                             LogWriter.WriteLine(ChannelIndex,"Adding profile " + play.StartDate.ToString("dd/MM/yyy") + " " + play.StartTime.ToString("HH:mm:ss") + " " + play.PlaylistName, LogMode.Information, SourceThread.Player);
                             playProfiles.Add(play);
 
                             // Once a profile is accepted, every already-kept profile with an
                             // earlier StartDate is dropped, so the newest dated set replaces older
-                            // ones. Row order matters: an older row read after a newer one is
-                            // still kept. Decrementing i revisits the slot the removed item's
-                            // successor moved into.
+                            // ones, and an older row read after a newer one is not kept.
+                            // Decrementing i revisits the slot the removed item's successor
+                            // moved into.
                             for (var i = 0; i < playProfiles.Count; i++)
                             {
                                 ProfileItem item = playProfiles[i];
@@ -257,6 +261,8 @@ namespace Torrino.Shared.Database
                         }
                     }
                 }
+
+                playProfiles.Sort((a, b) => a.StartTime.TimeOfDay.CompareTo(b.StartTime.TimeOfDay));
 
                 return FormatTimeTable(playProfiles);
             }
