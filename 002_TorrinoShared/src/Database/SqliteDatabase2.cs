@@ -161,14 +161,14 @@ namespace Torrino.Shared.Database
                             if (item != null)
                             {
                                 var valid = AddProfile(item, date);
-                                if (valid)
+                                if (valid && !profile.Exists(p => p.StartDate > item.StartDate))
                                 {
                                     LogWriter.WriteLine(ChannelIndex, "Adding profile " + item.StartDate.ToString("dd/MM/yyy") + " " + item.StartTime.ToString("HH:mm:ss") + " " + item.PlaylistName, LogMode.Information, SourceThread.Player);
                                     profile.Add(item);
                                     // Adding a profile drops every kept profile with an earlier
                                     // StartDate, so only profiles sharing the latest valid start
-                                    // date survive. Their order is the order the rows come back
-                                    // in.
+                                    // date survive. They are put in start-time order before the
+                                    // timetable is built.
                                     for (var i = 0; i < profile.Count; i++)
                                     {
                                         var pItem = profile[i];
@@ -184,6 +184,7 @@ namespace Torrino.Shared.Database
                         }
                     }
                 }
+                profile.Sort((a, b) => a.StartTime.TimeOfDay.CompareTo(b.StartTime.TimeOfDay));
                 return FormatTimeTable(profile);
             }
             catch (Exception ex)
