@@ -351,6 +351,7 @@ namespace Torrino.Shared.Device
                         catch (Exception exCopy)
                         {
                             LogWriter.WriteLine("Copy " + file + " " + exCopy, LogMode.Error, SourceThread.System);
+                            continue;
                         }
 
                         // delete the source.
@@ -617,11 +618,15 @@ namespace Torrino.Shared.Device
             try
             {
 
-                FileSystem.Copy(sourceFile, destinationFile);
+                if (!FileSystem.Copy(sourceFile, destinationFile))
+                {
+                    return;
+                }
             }
             catch(Exception ex)
             {
                 LogWriter.WriteLine("Copy " + ex, LogMode.Error, SourceThread.System);
+                return;
             }
 
             // delete the source
