@@ -91,6 +91,17 @@ namespace Torrino.Shared.Device
         }
 
         /// <summary>
+        /// Creates a new folder under /tmp with a random name, readable only by its owner.
+        /// </summary>
+        private static string CreatePrivateTmpFolder()
+        {
+            string folder = "/tmp/" + Path.GetRandomFileName();
+            Directory.CreateDirectory(folder);
+            Chmod(folder, "700");
+            return folder;
+        }
+
+        /// <summary>
         /// A missing file is silently ignored. The wait is bounded by execWaitMilliseconds, and the
         /// process keeps running after the wait ends.
         /// </summary>
@@ -116,9 +127,9 @@ namespace Torrino.Shared.Device
             }
             else
             {
-                // The copy goes to /tmp under the same file name, overwriting any earlier copy. It
+                // The copy goes to a new private folder under /tmp, keeping the same file name. It
                 // is then marked executable so it can run from there.
-                string tmpApp = "/tmp/" + Path.GetFileName(applicationName);
+                string tmpApp = CreatePrivateTmpFolder() + "/" + Path.GetFileName(applicationName);
 
                 FileSystem.Copy(applicationName, tmpApp, true);
                 Chmod(tmpApp, "+x");
@@ -191,10 +202,11 @@ namespace Torrino.Shared.Device
         {
             try
             {
+                string tmpFolder = CreatePrivateTmpFolder();
+                string tmpFile = tmpFolder + "/ipaddr";
+                string tmpFile2 = tmpFolder + "/ip";
                 string content = "#!/bin/sh" + "\n" +
-                              "ifconfig eth0 | grep 'inet addr:' | cut -d: -f2 | awk '{ print $1}' >/tmp/ip";
-                string tmpFile = "/tmp/ipaddr";
-                string tmpFile2 = "/tmp/ip";
+                              "ifconfig eth0 | grep 'inet addr:' | cut -d: -f2 | awk '{ print $1}' >" + tmpFile2;
 
                 // The old result file is deleted first. Otherwise a script that fails or times out
                 // would leave the previous address to be read back.
@@ -244,6 +256,8 @@ namespace Torrino.Shared.Device
                     File.Delete(tmpFile);
                 }
 
+                Directory.Delete(tmpFolder, true);
+
                 return data.Trim();
             }
             catch
@@ -260,10 +274,11 @@ namespace Torrino.Shared.Device
                 // quote, add an escaped quote, reopen). For example, O'x becomes 'O'\''x'. A null
                 // drive becomes '', and grep '' then matches every df line.
                 string quotedDrive = "'" + (drive ?? string.Empty).Replace("'", "'\\''") + "'";
+                string tmpFolder = CreatePrivateTmpFolder();
+                string tmpFile = tmpFolder + "/diskusage";
+                string tmpFile2 = tmpFolder + "/disk";
                 string content = "#!/bin/sh" + "\n" +
-                              "df | grep " + quotedDrive + " | awk '{ print $5}' >/tmp/disk";
-                string tmpFile = "/tmp/diskusage";
-                string tmpFile2 = "/tmp/disk";
+                              "df | grep " + quotedDrive + " | awk '{ print $5}' >" + tmpFile2;
 
                 // Old output is removed first so that a failed run cannot return a stale result.
                 if (File.Exists(tmpFile2))
@@ -299,6 +314,8 @@ namespace Torrino.Shared.Device
                         data = stream.ReadToEnd();
                     }
                 }
+
+                Directory.Delete(tmpFolder, true);
 
                 // No output, for example when no df line matches, is reported as "0".
                 if (string.IsNullOrEmpty(data))
@@ -813,18 +830,19 @@ namespace Torrino.Shared.Device
             try
             {
                 // Collects the output of lsusb (twice), free, df, ifconfig and route into
-                // /tmp/sysinfo. The first line uses ">" to truncate the file and the rest use ">>"
-                // to append.
+                // sysinfo in a new private folder under /tmp. The first line uses ">" to truncate
+                // the file and the rest use ">>" to append.
+                string tmpFolder = CreatePrivateTmpFolder();
+                string tmpFile = tmpFolder + "/info";
+                string tmpFile2 = tmpFolder + "/sysinfo";
                 string content =
                     "#!/bin/sh" + "\n" +
-                    "lsusb>/tmp/sysinfo" + "\n" +
-                    "lsusb>>/tmp/sysinfo" + "\n" +
-                    "free>>/tmp/sysinfo" + "\n" +
-                    "df>>/tmp/sysinfo" + "\n" +
-                    "ifconfig>>/tmp/sysinfo" + "\n" +
-                    "route>>/tmp/sysinfo" + "\n";
-                string tmpFile = "/tmp/info";
-                string tmpFile2 = "/tmp/sysinfo";
+                    "lsusb>" + tmpFile2 + "\n" +
+                    "lsusb>>" + tmpFile2 + "\n" +
+                    "free>>" + tmpFile2 + "\n" +
+                    "df>>" + tmpFile2 + "\n" +
+                    "ifconfig>>" + tmpFile2 + "\n" +
+                    "route>>" + tmpFile2 + "\n";
 
                 if (File.Exists(tmpFile2))
                 {
@@ -861,6 +879,8 @@ namespace Torrino.Shared.Device
                         data = stream.ReadToEnd();
                     }
                 }
+
+                Directory.Delete(tmpFolder, true);
 
                 if (File.Exists(tmpFile2))
                 {
