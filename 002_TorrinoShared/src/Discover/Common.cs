@@ -9,15 +9,18 @@ namespace Torrino.Shared.Discover
     [DataContract(Name = "ArtworkDisplayType")]
     public enum ArtworkDisplayType
     {
+        [EnumMember]
         NotApplicable,
+        [EnumMember]
         StyleImages,
+        [EnumMember]
         TrackArtwork
     }
 
     [DataContract(Name = "TrackRatingType")]
     public enum TrackRatingType
     {
-        None, FiveStarRating, LikeDislike
+        [EnumMember] None, [EnumMember] FiveStarRating, [EnumMember] LikeDislike
     }
 
     [DataContract(Name = "TrackRequestStatus")]
@@ -79,10 +82,10 @@ namespace Torrino.Shared.Discover
     [DataContract(Name = "FilterType")]
     public enum FilterType
     {
-        FilterTempo = 1,
-        FilterGenre = 2,
-        FilterEra = 3,
-        SortOrder = 4
+        [EnumMember] FilterTempo = 1,
+        [EnumMember] FilterGenre = 2,
+        [EnumMember] FilterEra = 3,
+        [EnumMember] SortOrder = 4
     }
 
     [DataContract(Name = "TrackPlaybackStatusView")]
@@ -124,6 +127,7 @@ namespace Torrino.Shared.Discover
         UserRejected, [EnumMember]
         ServerRejected, [EnumMember]
         UserDisabled, 
+        [EnumMember]
         QueueMaxReached
     }
 
