@@ -115,13 +115,11 @@ namespace Torrino.Shared.Discover
                 try
                 {
                     if (_transactionObject.Count <= 0) return;
-                    // Walks backwards so RemoveAt keeps lower indexes valid; the loop stops at 1,
-                    // so the head item is always kept.
-                    for (var i = _transactionObject.Count - 1; i > 0; i--)
+                    // Walks backwards so RemoveAt keeps lower indexes valid, down to the head item.
+                    for (var i = _transactionObject.Count - 1; i >= 0; i--)
                     {
-                        // Casts every item to DownloadTransaction; a TrackTransaction throws here
-                        // and ends the clear, leaving the rest.
-                        if (((DownloadTransaction)_transactionObject[i]).TransactionMode != DataTransationMode.GetBrand)
+                        // Keeps only DownloadTransaction items in GetBrand mode; all others are removed.
+                        if (!(_transactionObject[i] is DownloadTransaction dt && dt.TransactionMode == DataTransationMode.GetBrand))
                             _transactionObject.RemoveAt(i);
                     }
                 }
