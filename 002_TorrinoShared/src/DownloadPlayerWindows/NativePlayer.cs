@@ -145,9 +145,8 @@ namespace DownloadPlayerWindows
                     else if (Settings.QueryPlaybackMethod == 2)
                     {
                         long nowSeconds = DateTime.Now.Ticks / 10000000;
-                        // This compares against the end time minus the duration plus 5, not the
-                        // end time itself.
-                        long calculatedEndTime = e.Item.EndTimeInSeconds - e.Item.DurationInSeconds + 5; // 5 seconds of slack for buffering and download time
+                        // This compares against the end time plus 5, not the end time itself.
+                        long calculatedEndTime = e.Item.EndTimeInSeconds + 5; // 5 seconds of slack for buffering and download time
 
                         PlayingNowParent.Update((int)(nowSeconds - e.Item.StartTimeInSeconds) * 1000); // Update playback time
 
