@@ -196,7 +196,7 @@ public class NativeServer : SharedServer {
             return Convert.ToInt32(e.ExtraData);
         } catch (Exception ex) {
             LogWriter.WriteLine("ServerProcess PlayerEventHandler_SetMasterVolume " + ex.Message, LogMode.Error, SourceThread.Server);
-            return Convert.ToInt32(e.ExtraData);
+            return int.TryParse(Convert.ToString(e.ExtraData), out var volume) ? volume : default;
         }
     }
 
