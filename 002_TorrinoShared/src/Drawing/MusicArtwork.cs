@@ -143,7 +143,7 @@ namespace Torrino.Shared.Drawing
             var downloadfile = Path.Combine(path, fileId + SuffixAlbum);
 
 
-            using (var fs = new FileStream(downloadfile, FileMode.OpenOrCreate))
+            using (var fs = new FileStream(downloadfile, FileMode.Create))
             {
                 fs.Write(tempfileData, 0, tempfileData.Length);
             }
