@@ -37,7 +37,7 @@ namespace Torrino.Shared.Player.App
         {
             if (!File.Exists(_triggerSoftware)) return;
 
-            Process.Start(new ProcessStartInfo(_triggerSoftware, _assetReference));
+            Process.Start(new ProcessStartInfo(_triggerSoftware, "\"" + _assetReference + "\""));
         }
     }
 }
