@@ -206,8 +206,11 @@ namespace DownloadPlayer.Tests
         public void PlaylistsRatingsAndUserPlaylistsFollowTheCommands()
         {
             Assert.Equal("705", Command("Shuffle"));
+            WaitFor(s => (double)s["NowPlaying"]["PositionInSeconds"] >= 3 && (double)s["NowPlaying"]["PositionInSeconds"] < 5, "a track some seconds in");
             Assert.Equal("205", Command("PlayProfileNow/Music"));
             PlayerFolder.Wait(() => _control.Player.Log().Contains("Executing LoadPlaylist"), 10, "the profile to load");
+            // Now starts the profile at once, not when the track ends.
+            PlayerFolder.Wait(() => (double)_control.Status()["NowPlaying"]["PositionInSeconds"] < 3, 4, "the profile to start at once");
             Assert.Equal("200", Command("ResumeTimetable"));
             PlayerFolder.Wait(() => _control.Player.Log().Contains("Executing ReturnToTimeTable"), 10, "the timetable to resume");
 

@@ -543,7 +543,7 @@ namespace Torrino.Shared.Player.App
                     {
                         var profile = new ProfileItem { PlaylistName = request.Value[0], PlaylistTypeId = ProfileType.Music };
                         DownloadPlayer.Channels[request.Channel].RequestCommand(PlayerCommands.LoadPlaylist,
-                            new object[] { profile, false, true, PlayerUser.RemoteUser });
+                            new object[] { profile, request.Code == PlayerCommands.PlayProfileNow, true, PlayerUser.RemoteUser });
                         message.Add(channelIndex, PlayerMessages.CommandExecuted, Convert.ToString(request.Command));
                         break;
                     }
