@@ -218,6 +218,8 @@ namespace Torrino.Shared.Player
                 if (System.IO.File.Exists(musicFile)) return System.IO.Path.Combine(ramDiskPath, channelIndex.ToString(), FileName);
             }
 
+            if (ServerPath is null) return string.Empty;
+
             if (!encrypted)
             {
                 return System.IO.Path.Combine(mediaPath, ServerPath, FileName);
@@ -235,7 +237,7 @@ namespace Torrino.Shared.Player
             string url;
             using (var sr = new System.IO.StreamReader(mediaPath + FileName))
             {
-                url = sr.ReadToEnd().Trim('\n');
+                url = sr.ReadToEnd().Trim('\r', '\n');
             }
 
             return url;
