@@ -625,7 +625,7 @@ namespace Torrino.Shared.Player
                     break;
                 }
 
-                for (int i = (selectedPlayIndex - 1); i > 0; i--)
+                for (int i = (selectedPlayIndex - 1); i >= 0; i--)
                 {
                     PlayItem tempItem = Items[i];
                     if (!tempItem.HasAudio && !tempItem.HasVideo)
