@@ -220,7 +220,7 @@ namespace Torrino.Shared.Player
                     ArrayList orderList = new ArrayList();
                     // Repeats in the order string are kept here, so an id listed twice is drawn
                     // twice as often per cycle. Only the sub lists are loaded once each.
-                    string[] playOrders = profileOrder.Split(",".ToCharArray());
+                    string[] playOrders = profileOrder.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                     foreach (string playOrder in playOrders)
                     {
@@ -626,9 +626,9 @@ namespace Torrino.Shared.Player
 
                 List<Playlist> playLists = LoadState(channelIndex, localDatabase, distinctOrder, profileId, shuffle, distinct, insertAudioRatio, energyMap);
 
-                // If GenerateTimeSlot fails it returns null, so the extra ordering below throws
-                // and the catch returns the empty initial list.
-                result = GenerateTimeSlot(channelIndex, localDatabase, playLists, playOrderItems, profileId, shuffle, profileTypeId, distinct, evenChristmas, playHistory, featuredArtist, insertAudioRatio, playlistDuration);
+                // If GenerateTimeSlot fails it returns null, so an empty list is used in its
+                // place.
+                result = GenerateTimeSlot(channelIndex, localDatabase, playLists, playOrderItems, profileId, shuffle, profileTypeId, distinct, evenChristmas, playHistory, featuredArtist, insertAudioRatio, playlistDuration) ?? new List<PlayItem>();
 
                 // Store state changes always, there's nothing that should cause the change not to be recorded.  This section
                 // is only reached after artist and track collision detection, it's only a bad combination of tracks that could cause a failure.
@@ -702,7 +702,7 @@ namespace Torrino.Shared.Player
                 // id outside the Int16 range throws here.
                 playList.PlayOrderId = Convert.ToInt16(order);
                 playList.ProfileId = profileId;
-                // Both totals are queried per profile, not per order, so every list adds the same
+                // Both totals are queried per profile, not per order, so every list carries the same
                 // profile-wide figures.
                 playList.TotalCount = localDatabase.ProfileCount(profileId.ToString());
                 playList.TotalArtists = localDatabase.PlaylistCount(profileId.ToString());
@@ -721,8 +721,8 @@ namespace Torrino.Shared.Player
             int totalArtist = 0;
             foreach (Playlist playlist in playLists)
             {
-                totalTracks += playlist.TotalCount;
-                totalArtist += playlist.TotalArtists;
+                totalTracks = Math.Max(totalTracks, playlist.TotalCount);
+                totalArtist = Math.Max(totalArtist, playlist.TotalArtists);
             }
 
             // 25 percent of the total of profile tracks
@@ -771,13 +771,13 @@ namespace Torrino.Shared.Player
 
         /// <summary>
         /// Returns the order ids with duplicates removed, keeping the order in which each first
-        /// appears. Empty entries are kept.
+        /// appears. Empty entries are dropped.
         /// </summary>
         private List<string> LoadDistinctOrder(string profileOrder)
         {
             List<string> distinctOrder = new List<string>();
 
-            string[] playOrderItems = profileOrder.Split(",".ToCharArray());
+            string[] playOrderItems = profileOrder.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             foreach (string item in playOrderItems)
             {
                 if (!distinctOrder.Contains(item)) distinctOrder.Add(item);
