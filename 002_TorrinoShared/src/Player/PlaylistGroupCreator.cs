@@ -164,9 +164,9 @@ namespace Torrino.Shared.Player
                 {
                     if (!string.IsNullOrEmpty(createNewPlaylistGuid))
                     {
-                        // This new list is never attached to group2, whose Items remains unset, so
-                        // the Count check below can throw and the method then returns null.
+                        // The new list holding only the create entry becomes the user group's items.
                         user = new List<ProfileItem>() { createNewPlaylist };
+                        group2.Items = user;
                     }
                 }
 
