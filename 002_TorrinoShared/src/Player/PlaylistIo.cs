@@ -149,7 +149,7 @@ namespace Torrino.Shared.Player
                         }
                     }
 
-                    if (pl.Tracks.Count >= 1)
+                    if (PlayerFavoritesChanged)
                     {
                         playListList.Add(pl);
                     }
@@ -177,7 +177,7 @@ namespace Torrino.Shared.Player
                         }
                     }
 
-                    if (pl2.Tracks.Count >= 1)
+                    if (PlayerDisabledChanged)
                     {
                         playListList.Add(pl2);
                     }
@@ -205,7 +205,7 @@ namespace Torrino.Shared.Player
                         }
                     }
 
-                    if (pl3.Tracks.Count >= 1)
+                    if (PlayerSkippedChanged)
                     {
                         playListList.Add(pl3);
                     }
