@@ -142,6 +142,7 @@ namespace Torrino.Shared.Player
 				i.StartTime = startTime;
 				i.ResumeProfile = resumeType;
 				i.ResumeProfileTime = resumeTime;
+				i.SortNumber = Convert.ToInt64(Convert.ToString(startDate.ToString("yyyyMMdd") + startTime.ToString("HHmmss")));
 
 				break;
 			}	
@@ -524,6 +525,7 @@ namespace Torrino.Shared.Player
                 }
 
                 ProfileItemSorter playlistSorter = new ProfileItemSorter(sortBy);
+                Items.Sort((a, b) => playlistSorter.Compare(a, b));
             }
             catch (Exception er)
             {
