@@ -135,9 +135,9 @@ namespace Torrino.Shared.Player
         {
             foreach (var item in items)
             {
-                // Compares the bare file name of the cache entry with FileName as stored on the
+                // Compares the bare file name of the cache entry with the bare file name of the
                 // item.
-                if (item.FileName == Path.GetFileName(file)) return true;
+                if (Path.GetFileName(item.FileName) == Path.GetFileName(file)) return true;
             }
 
             return false;
