@@ -235,15 +235,18 @@ namespace Torrino.Shared.Player.Remote.Server
                 if (_headers.ContainsKey("Content-Length"))
                 {
                     int contentLength = Convert.ToInt32(_headers["Content-Length"]);
-                    byte[] bytes = new byte[contentLength];
-
-                    for (int i = 0; i < contentLength; ++i)
+                    using (var bytes = new MemoryStream())
                     {
-                        int value = _sr.Read();
-                        bytes[i] = (byte)value;
-                    }
+                        for (int i = 0; i < contentLength; ++i)
+                        {
+                            int value = _sr.Read();
+                            if (value == -1)
+                                break;
+                            bytes.WriteByte((byte)value);
+                        }
 
-                    _body = System.Text.Encoding.ASCII.GetString(bytes);
+                        _body = System.Text.Encoding.ASCII.GetString(bytes.ToArray());
+                    }
                 }
 
                 return line != null;
