@@ -240,7 +240,7 @@ namespace Torrino.Shared.Player.Remote.Server
                 return;
             }
 
-            while (!DownloadPlayer.ModeShutdownApp)
+            while (!DownloadPlayer.ModeShutdownApp && !ShutdownServer)
             {
                 try
                 {
@@ -287,13 +287,13 @@ namespace Torrino.Shared.Player.Remote.Server
         {
             LogWriter.WriteLine("Starting Remote Control Server in 5 seconds.", LogMode.Information, SourceThread.RemoteServer);
 
-            Thread.Sleep(5000);
-
             while (!DownloadPlayer.ModeShutdownApp)
             {
+                Thread.Sleep(5000);
+
                 try
                 {
-                    var ipList = NetworkDevice.GetIpAddress(true, false);
+                    var ipList = GetListeningIps();
 
                     if (ipList == null) { continue; }
 
@@ -311,7 +311,6 @@ namespace Torrino.Shared.Player.Remote.Server
                 {
                     LogWriter.WriteLine("Failed to start remote thread start." + exp.Message, LogMode.Error, SourceThread.RemoteServer);
                 }
-                return;
             }
         }
         private static bool NetworkChanged(IList<string> networks, IList<string> listeners)
