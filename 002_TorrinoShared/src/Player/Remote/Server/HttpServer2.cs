@@ -15,7 +15,7 @@ namespace Torrino.Shared.Player.Remote.Server
         #region Declarations
         public const string protocolHttps = "https://";
         public const string ProtocolHttp = "http://";
-        private readonly bool UseSsl = true;
+        private readonly bool UseSsl = false;
         private  readonly string sslDirectory = "openssl";  //The directory to store your SSL certificate
         private  readonly string sslCertificate = "downloadplayer.pem";
         private static X509Certificate serverCertificate; //The certificate object. We will load your certificate and store it in this object.
@@ -302,9 +302,10 @@ namespace Torrino.Shared.Player.Remote.Server
             LogWriter.WriteLine("Starting Remote Control Server in 10 seconds.", LogMode.Information, SourceThread.RemoteServer);
             while (!DownloadPlayer.ModeShutdownApp)
             {
+                Thread.Sleep(10000);
                 try
                 {
-                    List<string> lstListeners = Torrino.Shared.Device.NetworkDevice.GetIpAddress(true, false);
+                    List<string> lstListeners = GetListeningIps();
                     if (lstListeners == null)
                     {
                         continue;
@@ -324,7 +325,6 @@ namespace Torrino.Shared.Player.Remote.Server
                 {
                     LogWriter.WriteLine("Failed to start remote thread start." +e.Message, LogMode.Error, SourceThread.RemoteServer);
                 }
-                return;
             }
         }
 
