@@ -205,6 +205,10 @@ namespace Torrino.Shared.Player.Remote.Server
             {
                 _shutdownSocket = true;
             }
+            catch (Exception ex)
+            {
+                LogWriter.WriteLine("Websocket " + ex.Message, LogMode.Verbose, SourceThread.RemoteServer);
+            }
         }
 
         private void PlayerEventHandler_RemoteNotificationEvent(object sender, NotificationEventArgs e)
@@ -239,6 +243,10 @@ namespace Torrino.Shared.Player.Remote.Server
             catch (ObjectDisposedException)
             {
                 _shutdownSocket = true;
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteLine("Websocket " + ex.Message, LogMode.Verbose, SourceThread.RemoteServer);
             }
         }
 
