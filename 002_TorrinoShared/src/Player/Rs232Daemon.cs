@@ -120,9 +120,11 @@ namespace Torrino.Shared.Player
 
                 ConfigFile cfg = new ConfigFile(file, sectionName);
 
-                // OnConnect and OnDisconnect are split using the delimiter of the configuration
-                // being replaced, not the one read here. On the first read that is the default
-                // Rs232Configuration.
+                // OnConnect and OnDisconnect are split using the delimiter read here. Hex commands
+                // are kept whole, because that delimiter separates their bytes.
+                CommandType cmdType = (CommandType)Enum.Parse(typeof(CommandType), Convert.ToString(cfg.Get("COMMANDTYPE", "String")), true);
+                string cmdDelimiter = Convert.ToString(cfg.Get("CMDDELIMETER", ","));
+                string listDelimiter = cmdType == CommandType.Hex ? null : cmdDelimiter;
                 _rs232Config = new Rs232Configuration()
                 {
                     Port = Convert.ToString(cfg.Get("PORT", "COM1")),
@@ -130,21 +132,21 @@ namespace Torrino.Shared.Player
                     DataBits = Convert.ToInt32(cfg.Get("DATABITS", "8")),
                     Parity = (Parity)Enum.Parse(typeof(Parity), Convert.ToString(cfg.Get("PARITY", "None")), true),
                     FlowControl = (Handshake)Enum.Parse(typeof(Handshake), Convert.ToString(cfg.Get("FLOWCONTROL", "None")), true),
-                    StopBits = (StopBits)Enum.Parse(typeof(StopBits), Convert.ToString(cfg.Get("STOPBITS", "None")), true),
-                    CmdType = (CommandType)Enum.Parse(typeof(CommandType), Convert.ToString(cfg.Get("COMMANDTYPE", "String")), true),
+                    StopBits = (StopBits)Enum.Parse(typeof(StopBits), Convert.ToString(cfg.Get("STOPBITS", "One")), true),
+                    CmdType = cmdType,
                     CmdPowerOn = Convert.ToString(cfg.Get("POWERON", "")),
                     CmdPowerOff = Convert.ToString(cfg.Get("POWEROFF", "")),
                     CmdCecOn = Convert.ToString(cfg.Get("CECON", "")),
                     CmdCecOff = Convert.ToString(cfg.Get("CECOFF", "")),
                     CmdStatus = Convert.ToString(cfg.Get("STATUS", "S")),
-                    CmdDelimiter = Convert.ToString(cfg.Get("CMDDELIMETER", ",")),
+                    CmdDelimiter = cmdDelimiter,
                     CmdTerminator = FormatEscapeChars(Convert.ToString(cfg.Get("CMDTERMINATOR", ""))),
                     RspTerminator = FormatEscapeChars(Convert.ToString(cfg.Get("RSPTERMINATOR", ""))),
                     RspStatus = Convert.ToString(cfg.Get("RSPSTATUS", "1")),
                     RspOk = Convert.ToString(cfg.Get("RSPOK", "OK")),
                     RspHeader = Convert.ToString(cfg.Get("RSPHEADER", "")),
-                    OnConnect = FormatCmdToList(Convert.ToString(cfg.Get("ONCONNECT", "")), _rs232Config.CmdDelimiter),
-                    OnDisconnect = FormatCmdToList(Convert.ToString(cfg.Get("ONDISCONNECT", "")), _rs232Config.CmdDelimiter),
+                    OnConnect = FormatCmdToList(Convert.ToString(cfg.Get("ONCONNECT", "")), listDelimiter),
+                    OnDisconnect = FormatCmdToList(Convert.ToString(cfg.Get("ONDISCONNECT", "")), listDelimiter),
                     CmdMaxLength = Convert.ToInt32(cfg.Get("CMDMAXLENGTH", "100"))
                 };
 
@@ -331,7 +333,7 @@ namespace Torrino.Shared.Player
                 {
                     // The writer thread sends this value on its next pass, about a second after
                     // connecting.
-                    RequestSendString = _rs232Config.RspStatus;
+                    RequestSendString = _rs232Config.CmdStatus;
 
                     if (_rs232Config.OnConnect.Count >= 1)
                     {
@@ -602,13 +604,12 @@ namespace Torrino.Shared.Player
                                 byteArray.Add(theByte);
                             }
 
-                            // Leading and trailing whitespace is trimmed here. If the terminator
-                            // is made only of whitespace such as "\r\n", the whole buffer is
-                            // passed on as one response instead of being split.
+                            // Leading and trailing whitespace is trimmed here. A terminator made
+                            // only of whitespace such as "\r\n" still splits the buffer.
                             string fullResponse = System.Text.Encoding.Default.GetString(byteArray.ToArray()).Trim();
 
                             string[] responseSplit;
-                            if (!string.IsNullOrEmpty(_rs232Config.RspTerminator.Trim()))
+                            if (!string.IsNullOrEmpty(_rs232Config.RspTerminator))
                             {
                                 // Each character of the terminator splits the buffer, so "\r\n"
                                 // splits on either character alone.
