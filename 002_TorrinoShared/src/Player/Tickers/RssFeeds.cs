@@ -121,7 +121,7 @@ namespace Torrino.Shared.Player.Tickers
 
         /// <summary>
         /// Moves to the next feed. Going past the end starts a new download and resets Index to -1,
-        /// and the switch then runs with that index, which is outside the list.
+        /// and an empty string is returned for that call.
         /// </summary>
         public string Next
         {
@@ -139,6 +139,7 @@ namespace Torrino.Shared.Player.Tickers
                         Feeds = new List<RssFeed>();
                         Index = -1;
                         Read();
+                        return string.Empty;
                     }
 
                     switch (Feeds[Index].FeedType)
