@@ -55,6 +55,8 @@ namespace Torrino.Shared.Player.Tickers
                 {
                     string s = "";
 
+                    readProcess?.Join();
+
                     _itemIndex += 1;
 
                     if ((_itemIndex) >= ItemFeeds.Count || ItemFeeds.Count < 0)
@@ -99,6 +101,7 @@ namespace Torrino.Shared.Player.Tickers
         /// </summary>
         void ReadRssFeed()
         {
+            XmlTextReader reader = null;
             try
             {
                 FeedReady = false;
@@ -124,7 +127,7 @@ namespace Torrino.Shared.Player.Tickers
                 }
 
                 //Syndicated Feed
-                XmlTextReader reader = new XmlTextReader(_rssUrl);
+                reader = new XmlTextReader(_rssUrl);
                 reader.DtdProcessing = DtdProcessing.Ignore;
                 XmlDocument doc = new XmlDocument();
                 doc.Load(reader);
@@ -186,6 +189,8 @@ namespace Torrino.Shared.Player.Tickers
             }
             finally
             {
+                reader?.Close();
+
                 // This runs after errors too, so FeedReady reflects whatever list is left after a
                 // failed load.
                 if (ItemFeeds == null)
