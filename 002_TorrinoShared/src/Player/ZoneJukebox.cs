@@ -506,10 +506,10 @@ namespace Torrino.Shared.Player
                     return tracks;
                 }
 
-                // The current item's Reference is overwritten on the shared PlayItem, not on a
-                // copy, so the caller sees "0" afterwards. For a silence item the existing
-                // Reference has to parse as an int before it is sent.
-                if (playerCurrentMedia.Genre1 != "SILENCE")
+                // A silence item's Reference is overwritten with "0" on the shared PlayItem, not
+                // on a copy. For any other item the existing Reference has to parse as an int
+                // before it is sent.
+                if (playerCurrentMedia.Genre1 == "SILENCE")
                 {
                     playerCurrentMedia.Reference = "0";
                 }
@@ -722,10 +722,9 @@ namespace Torrino.Shared.Player
                     return false;
                 }
 
-                // Stops one short of the last index, so the final track in each list is never
-                // compared; two snapshots differing only in their last track count as the same and
-                // trigger a poll instead of a submit.
-                for (int i = 0; i < snapShot.SnapshotTracks.Count - 1; i++)
+                // Every track is compared by index; any difference counts as a change and
+                // triggers a submit instead of a poll.
+                for (int i = 0; i < snapShot.SnapshotTracks.Count; i++)
                 {
                     DiscoverPlaylistTrack track1 = snapShot.SnapshotTracks[i];
                     DiscoverPlaylistTrack track2 = _zoneSnapshot.SnapshotTracks[i];
