@@ -19,6 +19,7 @@ namespace Torrino.Shared.Utilities
 
 			var randomizedList = new List<T>();
 			var rnd = new System.Random();
+			list = new List<T>(list);
 			while (list.Count > 0) {
 				var index = rnd.Next(0, list.Count); //pick a random item from the master list
 				randomizedList.Add(list[index]); //place it at the end of the randomized list
