@@ -21,8 +21,8 @@ namespace Torrino.Shared.Utilities
 		/// <returns></returns>
 		public static string RemoveInvalidChars(string filename)
 		{
-			var badChars = Path.GetInvalidPathChars();
-			return filename.Trim(badChars);
+			var badChars = Path.GetInvalidFileNameChars();
+			return string.Join("", filename.Split(badChars));
 		}
 	}
 }
