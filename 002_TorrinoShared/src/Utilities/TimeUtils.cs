@@ -54,9 +54,9 @@ namespace Torrino.Shared.Utilities
 				var minutes = 0;
 				var hours = 0;
 
-				var totalSeconds = Convert.ToInt32(value);
+				var totalSeconds = showMilliseconds ? Convert.ToInt32(Math.Floor(value)) : Convert.ToInt32(value);
 
-				if (totalSeconds <= 0)
+				if (value <= 0)
 					return "00:00:00";
 
 				if (totalSeconds < 60) {
@@ -72,12 +72,9 @@ namespace Torrino.Shared.Utilities
 				}
 
 				if (showMilliseconds) {
-					var valueText = value.ToString(CultureInfo.InvariantCulture);
-					var milliseconds = valueText.IndexOf('.') < 0
-						? 0
-						: Convert.ToInt32(valueText.Substring(valueText.IndexOf('.') + 1));
+					var milliseconds = Math.Min(999, (int)Math.Round((value - Math.Floor(value)) * 1000));
 
-					return hours.ToString("00") + ":" + minutes.ToString("00") + ":" + seconds.ToString("00") + "." + milliseconds;
+					return hours.ToString("00") + ":" + minutes.ToString("00") + ":" + seconds.ToString("00") + "." + milliseconds.ToString("000");
 				}
 				return hours.ToString("00") + ":" + minutes.ToString("00") + ":" + seconds.ToString("00");
 			} catch {
