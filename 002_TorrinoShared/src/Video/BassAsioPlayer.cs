@@ -184,12 +184,13 @@ namespace Torrino.Shared.Video
                 }
                 int streamChannelRate = (int)BassAsio.BASS_ASIO_ChannelGetRate(false, ChannelId);
                 LogWriter.WriteLine(ChannelId, $"BASS_ASIO_ChannelGetRate {streamChannelRate}", LogMode.Verbose, SourceThread.MediaPlayer);
-                // The output channel rate is set to the file's rate when they differ; a failure is
+                // The output channel rate is set to the mixer's rate when they differ; a failure is
                 // logged and playback still reports success.
-                if (streamChannelRate != info.freq)
+                int mixerRate = Bass.BASS_ChannelGetInfo(_mixerId).freq;
+                if (streamChannelRate != mixerRate)
                 {
-                    LogWriter.WriteLine(ChannelId, $"BASS_ASIO_ChannelSetRate {info.freq}", LogMode.Verbose, SourceThread.MediaPlayer);
-                    if (!BassAsio.BASS_ASIO_ChannelSetRate(false, ChannelId, info.freq))
+                    LogWriter.WriteLine(ChannelId, $"BASS_ASIO_ChannelSetRate {mixerRate}", LogMode.Verbose, SourceThread.MediaPlayer);
+                    if (!BassAsio.BASS_ASIO_ChannelSetRate(false, ChannelId, mixerRate))
                     {
                         LogWriter.WriteLine(ChannelId, $"BASS_ASIO_ChannelSetRate Failed.", LogMode.Error, SourceThread.MediaPlayer);
                     }
@@ -413,8 +414,7 @@ namespace Torrino.Shared.Video
 
         public void SetAudioFade(int channelIndex, MediaType mType, int masterVolume, int advertAdjustment)
         {
-            // When CrossfadeSettings is null the volume is raised at once, but the Music case
-            // below still reads Duration.
+            // When CrossfadeSettings is null the volume is raised at once, and music stays up.
             if (CrossfadeSettings == null)
             {
                 Fade(CrossfadeType.FadeUpNow, CrossfadeDirection.Both);
@@ -422,7 +422,7 @@ namespace Torrino.Shared.Video
             switch (mType)
             {
                 case MediaType.Music:
-                    if (CrossfadeSettings.Duration == 0)
+                    if (CrossfadeSettings == null || CrossfadeSettings.Duration == 0)
                     {
                         Fade(CrossfadeType.FadeUpNow, CrossfadeDirection.Both);
                     }
