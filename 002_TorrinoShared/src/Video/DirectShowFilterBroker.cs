@@ -94,15 +94,15 @@ namespace Torrino.Shared.Video
                 var card = new AudioCard()
                 {
                     Name = soundCards[i].Name,
+                    Channel = StereoChannel.Centre.ToString(),
                     DeviceId = i,
                     ChannelId = 0,
                     Allocated = -1,
                     Mode = PlayerOutputMode.Audio
                 };
 
-                // Channel is never set on this card, so the balance comparison only matches if a
-                // balance string equals null, and Allocated normally stays -1. Channels[0] is
-                // skipped, and a null Settings would throw.
+                // The whole card is matched against playback channels using the centre balance.
+                // Channels[0] is skipped, and a null Settings would throw.
                 for (var n = 1; n < DownloadPlayer.Channels.Count; n++)
                 {
                     if (DownloadPlayer.Channels[n].Settings.AudioRenderer == card.Name)
