@@ -845,7 +845,7 @@ namespace Torrino.Shared.Video
 
                 IBaseFilter filter = null;
 
-                int hr = (_graphBuilder as IFilterGraph2).AddSourceFilterForMoniker(compressorDevice.Mon, null, FASSOFT_COMPRESSOR_NAME, out filter);
+                int hr = (_graphBuilder as IFilterGraph2).AddSourceFilterForMoniker(compressorDevice.Mon, null, COMPRESSOR_NAME_IN_GRAPH, out filter);
                 DsError.ThrowExceptionForHR(hr);
 
                 _graphBuilder.AddFilter(filter, COMPRESSOR_NAME_IN_GRAPH);
@@ -985,7 +985,7 @@ namespace Torrino.Shared.Video
                 // 25 = 750,000,000, which is 75 s.
                 var target = ((sp/100)*(long)posPercent);
 
-                hr = _mediaSeek.SetPositions(new DsLong(target), AMSeekingSeekingFlags.AbsolutePositioning, new DsLong(sp), AMSeekingSeekingFlags.IncrementalPositioning);
+                hr = _mediaSeek.SetPositions(new DsLong(target), AMSeekingSeekingFlags.AbsolutePositioning, new DsLong(sp), AMSeekingSeekingFlags.AbsolutePositioning);
                 DsError.ThrowExceptionForHR(hr);
                 
                 // Placing the last position just below the target stops the next IsPlayerFinished
