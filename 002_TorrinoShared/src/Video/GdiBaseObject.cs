@@ -104,11 +104,9 @@ namespace Torrino.Shared.Video
                             using (ImageAttributes ia = new ImageAttributes())
                             {
                                 ia.SetColorMatrix(cm);
-                                // The source rectangle is offset by targetLocation inside the
-                                // scaled bitmap, which is only targetSize large. Any non-zero
-                                // location therefore shifts or crops the part of the image that
-                                // gets drawn.
-                                e.Graphics.DrawImage(rb, new Rectangle(targetLocation.X, targetLocation.Y, targetSize.Width, targetSize.Height), targetLocation.X, targetLocation.Y, targetSize.Width, targetSize.Height, GraphicsUnit.Pixel, ia);
+                                // The source rectangle covers the whole scaled bitmap, which is
+                                // targetSize large, and is drawn at targetLocation.
+                                e.Graphics.DrawImage(rb, new Rectangle(targetLocation.X, targetLocation.Y, targetSize.Width, targetSize.Height), 0, 0, targetSize.Width, targetSize.Height, GraphicsUnit.Pixel, ia);
                             }
                         }
                     }
