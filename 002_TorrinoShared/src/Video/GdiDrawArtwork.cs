@@ -124,9 +124,11 @@ namespace Torrino.Shared.Video
             {
                 LogWriter.WriteLine(ChannelIndex, "Artwork End()", LogMode.Verbose, SourceThread.Playback);
 
-                // The field is not cleared after disposal, so Update's null check does not stop it
-                // drawing this image if painted after End.
+                // The fields are cleared after disposal, so Update draws nothing if painted after
+                // End and InitRequired asks for Begin to run again.
                 _localImage?.Dispose();
+                _localImage = null;
+                _artworkPlayItem = null;
 
                 base.End();
             }
