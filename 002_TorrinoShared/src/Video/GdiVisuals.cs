@@ -355,10 +355,11 @@ namespace Torrino.Shared.Video {
                         _webControl1.BringToFront();
                         
                         // Painting the fallback skin image under the web pane needs the mode to be
-                        // Default while the paint runs. Invalidate only queues a paint, so the
-                        // mode is put back to Web before any paint happens.
+                        // Default while the paint runs. Update runs the queued paint at once, so
+                        // the fallback is drawn before the mode is put back to Web.
                         _operatingMode = PlayItemType.Default;
                         Invalidate();
+                        Update();
                         
                         _operatingMode = PlayItemType.Web;
                         
@@ -413,7 +414,7 @@ namespace Torrino.Shared.Video {
                 // A failed web load ends the item at once rather than showing the fallback image
                 // for the full duration. The status is only ever set to Failure by
                 // WebView_LoadFailed.
-                if (_webViewStatus == WebViewState.Failure) {
+                if (_currentPlayitem.MediaType == PlayItemType.Web && _webViewStatus == WebViewState.Failure) {
                     LogWriter.WriteLine(ChannelIndex, "WebView Loading Failed and Completed.", LogMode.Information, SourceThread.Playback);
                     return true;
                 }
