@@ -58,7 +58,7 @@ namespace Torrino.Shared.Video
         int RenameElement([In, MarshalAs(UnmanagedType.LPWStr)] string pwcsOldName, [In, MarshalAs(UnmanagedType.LPWStr)] string pwcsNewName);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetElementTimes([In, MarshalAs(UnmanagedType.LPWStr)] string pwcsName, [In] System.Runtime.InteropServices.ComTypes.FILETIME pctime, [In] System.Runtime.InteropServices.ComTypes.FILETIME patime, [In] System.Runtime.InteropServices.ComTypes.FILETIME pmtime);
+        int SetElementTimes([In, MarshalAs(UnmanagedType.LPWStr)] string pwcsName, [In] ref System.Runtime.InteropServices.ComTypes.FILETIME pctime, [In] ref System.Runtime.InteropServices.ComTypes.FILETIME patime, [In] ref System.Runtime.InteropServices.ComTypes.FILETIME pmtime);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int SetClass([In, MarshalAs(UnmanagedType.LPStruct)] Guid clsid);
