@@ -143,11 +143,12 @@ namespace Torrino.Shared.Video
                             Thread.Sleep(0);
 
                             // Blocks until the display thread has created its form and published
-                            // the handle; if the form never gets a handle, the thread throws and
-                            // this loop never ends, so Init waits forever.
-                            while (VideoHandle == IntPtr.Zero) { Thread.Sleep(100); }
-                            while (!Display.IsHandleCreated) { Thread.Sleep(100); }
-                            while (!Display.IsLoaded) { Thread.Sleep(100); }
+                            // the handle; if the display thread ends first, Init stops waiting and
+                            // logs the failure.
+                            while (VideoHandle == IntPtr.Zero && _displayShowDialogThread.IsAlive) { Thread.Sleep(100); }
+                            while (_displayShowDialogThread.IsAlive && !Display.IsHandleCreated) { Thread.Sleep(100); }
+                            while (_displayShowDialogThread.IsAlive && !Display.IsLoaded) { Thread.Sleep(100); }
+                            if (!_displayShowDialogThread.IsAlive) { throw new Exception("Video Player " + Settings.Index + " display thread ended before the window was ready"); }
 
                             AdjustVideoWindow(true);
 
