@@ -99,6 +99,14 @@ namespace Torrino.Shared.Web.Clients
             {
                 WriteRequest(requestFile, jsonBody);
                 ProcessStartInfo processInfo = CurlStartInfo(requestFile, responseFile, httpMethod, endPoint, jsonBody, timeoutInMilliseconds);
+                if (headers != null)
+                {
+                    foreach (var header in headers)
+                    {
+                        if (header != null && !string.IsNullOrEmpty(header.Name))
+                            processInfo.Arguments += " -H " + QuoteArgument(header.Name + ": " + header.Key);
+                    }
+                }
                 process = Process.Start(processInfo);
 
                 try
@@ -272,7 +280,7 @@ namespace Torrino.Shared.Web.Clients
 
             if (timeoutInMilliSeconds != 0)
             {
-                startInfo.Arguments = startInfo.Arguments + " --connect-timeout " + timeoutInMilliSeconds;
+                startInfo.Arguments = startInfo.Arguments + " --connect-timeout " + (long)Math.Ceiling(timeoutInMilliSeconds / 1000.0);
             }
             startInfo.Arguments += " -X " + httpMethod + " " + QuoteArgument(endPoint);
             startInfo.Arguments = startInfo.Arguments + " -o " + QuoteArgument(responseFile);
@@ -294,7 +302,7 @@ namespace Torrino.Shared.Web.Clients
                     destinationFolder += "/";
                 }
                 Settings.ExternalDownloadTempPath = Settings.ExternalDownloadTempPath.Replace('\\', '/');
-                if (!Settings.ExternalDownloadTempPath.EndsWith("/", StringComparison.Ordinal))
+                if (!string.IsNullOrEmpty(Settings.ExternalDownloadTempPath) && !Settings.ExternalDownloadTempPath.EndsWith("/", StringComparison.Ordinal))
                 {
                     Settings.ExternalDownloadTempPath = Settings.ExternalDownloadTempPath + "/";
                 }
@@ -328,7 +336,7 @@ namespace Torrino.Shared.Web.Clients
                     downloaderProxyUrl = Settings.ProxyUser + ":" + Settings.ProxyPassword + "@" + Settings.ProxyServer;
                 }
                 // if there is a proxy server, use it
-                if (!string.IsNullOrEmpty(downloaderProxyUrl))
+                if (!string.IsNullOrEmpty(downloaderProxyUrl) && !Settings.ExternalDownloaderArgs.Contains(" --proxy "))
                 {
                     Settings.ExternalDownloaderArgs += " --proxy " + downloaderProxyUrl;
                 }
@@ -372,7 +380,7 @@ namespace Torrino.Shared.Web.Clients
                 }
                 string destination = Path.Combine(destinationFolder, Path.GetFileName(sourceFileUrl));
                 string tempDestination = Path.Combine(Settings.ExternalDownloadTempPath, Path.GetFileName(sourceFileUrl));
-                if (tempDestination != destination)
+                if (!string.IsNullOrEmpty(Settings.ExternalDownloadTempPath) && tempDestination != destination)
                 {
                     FileSystem.DeleteFile(destination);
                     FileSystem.Move(tempDestination, destination);
