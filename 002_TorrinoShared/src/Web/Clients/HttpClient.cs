@@ -67,6 +67,7 @@ namespace Torrino.Shared.Web.Clients
 
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Method = httpMethod;
+                if (timeoutInMilliSeconds != 0) httpWebRequest.Timeout = timeoutInMilliSeconds;
                 
                 // The configured auth header is added first, then the caller's headers.
                 // Headers.Add throws if a name is restricted for HttpWebRequest.
