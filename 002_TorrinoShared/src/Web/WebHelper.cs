@@ -94,12 +94,17 @@ namespace Torrino.Shared.Web
                     }
                 }
 
-                // The port is appended after the base as given, so a base ending in "/" gives
-                // "host/:port/".
+                // The port is inserted right after the host, before any path of the base.
                 if (string.IsNullOrEmpty(settings.AltPort))
                     return baseUrl + baseSeperator + module + moduleSeperator + methodEndpoint;
                 else
-                    return baseUrl + ":" + settings.AltPort + baseSeperator + module + moduleSeperator + methodEndpoint;
+                {
+                    int schemeEnd = baseUrl.IndexOf("://", StringComparison.Ordinal);
+                    int hostEnd = baseUrl.IndexOf(UrlSeperator, schemeEnd < 0 ? 0 : schemeEnd + 3, StringComparison.Ordinal);
+                    if (hostEnd < 0)
+                        hostEnd = baseUrl.Length;
+                    return baseUrl.Insert(hostEnd, ":" + settings.AltPort) + baseSeperator + module + moduleSeperator + methodEndpoint;
+                }
             }
         }
 
