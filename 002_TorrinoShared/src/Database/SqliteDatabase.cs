@@ -136,11 +136,10 @@ namespace Torrino.Shared.Database
                 }
 
                 
-                var sqlCommand1 = sqlCommand;
                 _dbCommand.Parameters.Clear();
                 _dbCommand.Parameters.Add(new SqliteParameter("@playlistDate", dateRequired));
                 _dbCommand.Connection = _dbConnection;
-                _dbCommand.CommandText = sqlCommand1;
+                _dbCommand.CommandText = sqlCommand;
 
                 using (SqliteDataReader dbReader = _dbCommand.ExecuteReader())
                 {
@@ -161,7 +160,7 @@ namespace Torrino.Shared.Database
                         return -1;
                     }
 
-                    return Convert.ToInt32(dailyId.ToString());
+                    return Convert.ToInt32(dailyId);
                 }
             }
             catch (InvalidOperationException)
@@ -723,11 +722,10 @@ namespace Torrino.Shared.Database
                     Connect();
                 }
 
-                var sqlCommand1 = sqlCommand;
                 _dbCommand.Parameters.Clear();
                 _dbCommand.Parameters.Add(new SqliteParameter("@id", id));
                 _dbCommand.Connection = _dbConnection;
-                _dbCommand.CommandText = sqlCommand1;
+                _dbCommand.CommandText = sqlCommand;
 
                 using (var dbReader = _dbCommand.ExecuteReader())
                 {
@@ -761,11 +759,10 @@ namespace Torrino.Shared.Database
                     Connect();
                 }
 
-                var sqlCommand1 = sqlCommand;
                 _dbCommand.Parameters.Clear();
                 _dbCommand.Parameters.Add(new SqliteParameter("@id", id));
                 _dbCommand.Connection = _dbConnection;
-                _dbCommand.CommandText = sqlCommand1;
+                _dbCommand.CommandText = sqlCommand;
 
                 using (var dbReader = _dbCommand.ExecuteReader())
                 {
@@ -799,11 +796,10 @@ namespace Torrino.Shared.Database
                     Connect();
                 }
 
-                var sqlCommand1 = sqlCommand;
                 _dbCommand.Parameters.Clear();
                 _dbCommand.Parameters.Add(new SqliteParameter("@id", id));
                 _dbCommand.Connection = _dbConnection;
-                _dbCommand.CommandText = sqlCommand1;
+                _dbCommand.CommandText = sqlCommand;
 
                 using (var dbReader = _dbCommand.ExecuteReader())
                 {

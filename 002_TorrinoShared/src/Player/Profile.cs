@@ -118,7 +118,7 @@ namespace Torrino.Shared.Player
             // SortNumber is the date as yyyyMMdd followed by the time as HHmmss, read as one
             // 14-digit number. A 09:30:00 start appends 093000, so comparing the numbers orders
             // items by date and then time of day.
-            item.SortNumber = Convert.ToInt64(Convert.ToString(startDate.ToString("yyyyMMdd") + startTime.ToString("HHmmss")));
+            item.SortNumber = Convert.ToInt64(startDate.ToString("yyyyMMdd") + startTime.ToString("HHmmss"));
 
 			Items.Add(item);
 
@@ -142,7 +142,7 @@ namespace Torrino.Shared.Player
 				i.StartTime = startTime;
 				i.ResumeProfile = resumeType;
 				i.ResumeProfileTime = resumeTime;
-				i.SortNumber = Convert.ToInt64(Convert.ToString(startDate.ToString("yyyyMMdd") + startTime.ToString("HHmmss")));
+				i.SortNumber = Convert.ToInt64(startDate.ToString("yyyyMMdd") + startTime.ToString("HHmmss"));
 
 				break;
 			}	

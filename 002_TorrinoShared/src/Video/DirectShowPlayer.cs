@@ -1759,7 +1759,7 @@ namespace Torrino.Shared.Video
 
             if (filter != null)
             { 
-                ShowFilterPropertyPage(filter, handle, FASSOFT_COMPRESSOR_NAME.ToString().ToUpper()); 
+                ShowFilterPropertyPage(filter, handle, FASSOFT_COMPRESSOR_NAME.ToUpper()); 
                 return true;
             }
 
