@@ -124,7 +124,7 @@ namespace DownloadPlayerWindows
                     {
                         // Whole seconds since 0001-01-01, the scale the item start and end times
                         // are compared in; 10,000,000 ticks make one second.
-                        long nowSeconds = DateTime.Now.Ticks / 10000000;
+                        long nowSeconds = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                         // Ends early by the crossfade length so the next track can fade in; for
                         // example an end of 3600 with a fade of 5 finishes at 3595.
                         long calculatedEndTime = e.Item.EndTimeInSeconds - e.Item.CrossFade;
@@ -144,7 +144,7 @@ namespace DownloadPlayerWindows
                     }
                     else if (Settings.QueryPlaybackMethod == 2)
                     {
-                        long nowSeconds = DateTime.Now.Ticks / 10000000;
+                        long nowSeconds = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                         // This compares against the end time plus 5, not the end time itself.
                         long calculatedEndTime = e.Item.EndTimeInSeconds + 5; // 5 seconds of slack for buffering and download time
 

@@ -274,7 +274,7 @@ namespace Torrino.Shared.Video
                 return false;
             // Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds from the tick epoch;
             // EndTimeInSeconds must use the same scale.
-            var time = DateTime.Now.Ticks / 10000000;
+            var time = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
             if (time < NowPlaying.EndTimeInSeconds - NowPlaying.CrossFade)
                 return false;
             return true;

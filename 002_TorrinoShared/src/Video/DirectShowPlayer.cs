@@ -1063,7 +1063,7 @@ namespace Torrino.Shared.Video
                     // Whole seconds counted from DateTime ticks (local time).
                     // media.EndTimeInSeconds must be on the same scale. The item ends once the
                     // time passes its end minus its crossfade.
-                    var tn = (long)(DateTime.Now.Ticks / 10000000);
+                    var tn = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
 
                     Console.WriteLine("Player Finished " + tn + " " + media.EndTimeInSeconds);
 

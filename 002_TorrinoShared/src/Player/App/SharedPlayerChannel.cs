@@ -3200,8 +3200,8 @@ namespace Torrino.Shared.Player.App
             {
                 // Ticks are 100 ns, so dividing by 10^7 gives whole seconds. EndTimeInSeconds is
                 // start + duration, for example start 63800000000 + 210 gives 63800000210.
-                request.StartTimeInSeconds = (DateTime.Now.Ticks / 10000000);
-                request.EndTimeInSeconds = (DateTime.Now.Ticks / 10000000) + request.DurationInSeconds;
+                request.StartTimeInSeconds = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
+                request.EndTimeInSeconds = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond) + request.DurationInSeconds;
                 request.DateTimePlayed = DateTime.Now;
                 request.PlayTime24Hrs = (DateTime.Now.ToString("HH:mm:ss"));
                 // The end time is computed as a wall-clock string. Example: 23:58:00 plus 00:03:30

@@ -333,7 +333,7 @@ namespace Torrino.Shared.Player.Remote.Server
 
             // Dividing by 10,000,000 ticks turns the value into whole seconds, so at most one
             // playback update goes out per second on each connection.
-            var ticks = System.DateTime.Now.Ticks / 10000000;
+            var ticks = System.DateTime.Now.Ticks / System.TimeSpan.TicksPerSecond;
 
             if (ticks == _lastTick) return;
 
