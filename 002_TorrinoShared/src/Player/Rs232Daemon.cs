@@ -481,8 +481,8 @@ namespace Torrino.Shared.Player
                     case CommandType.Hex:
                         if (_rs232Port.IsOpen)
                         {
-                            List<byte> byteTerminator = FormatCmdToBytes(cmd, delimiter, terminator);
-                            _rs232Port.Write(byteTerminator.ToArray(), 0, byteTerminator.Count);
+                            List<byte> commandBytes = FormatCmdToBytes(cmd, delimiter, terminator);
+                            _rs232Port.Write(commandBytes.ToArray(), 0, commandBytes.Count);
                         }
 
                         break;

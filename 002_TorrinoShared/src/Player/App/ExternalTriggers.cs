@@ -8,7 +8,7 @@ namespace Torrino.Shared.Player.App
 {
     public class ExternalTriggers
     {
-        private static Thread _playerThread;
+        private static Thread _triggerThread;
         private static string _triggerSoftware;
         private static string _assetReference;
         public ExternalTriggers()
@@ -22,14 +22,14 @@ namespace Torrino.Shared.Player.App
             _triggerSoftware = playlistSourceTriggers;
             _assetReference = filename;
 
-            _playerThread?.Abort();
+            _triggerThread?.Abort();
 
-            _playerThread = new Thread(ExecuteTriggers)
+            _triggerThread = new Thread(ExecuteTriggers)
             {
                 Name = "Trigger",
                 Priority = ThreadPriority.Normal
             };
-            _playerThread.Start();
+            _triggerThread.Start();
             Thread.Sleep(0);
         }
 
