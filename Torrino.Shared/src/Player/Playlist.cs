@@ -528,15 +528,15 @@ namespace Torrino.Shared.Player
                             int check = i - 1;
                             if (check >= 0)
                             {
-                                PlayItem tempItem2 = Items[check];
-                                int foo = (int)tempItem2.PlayTimeInSeconds + tempItem2.DurationInSeconds;
-                                if (seconds <= foo)
+                                PlayItem previousItem = Items[check];
+                                int previousEndInSeconds = (int)previousItem.PlayTimeInSeconds + previousItem.DurationInSeconds;
+                                if (seconds <= previousEndInSeconds)
                                 {
                                     PlayIndex = check;
-                                    tempItem2.Played = true;
-                                    Items.Remove(tempItem2);
-                                    Items.Insert(check, tempItem2);
-                                    return tempItem2;
+                                    previousItem.Played = true;
+                                    Items.Remove(previousItem);
+                                    Items.Insert(check, previousItem);
+                                    return previousItem;
                                 }
                             }
                             PlayIndex = i;
