@@ -127,7 +127,7 @@ namespace Torrino.Shared.Player
                     }
 
                     // Handle Favorites
-                    var pl = new ZonePlaylist
+                    var favouritesPlaylist = new ZonePlaylist
                     {
                         ProfileTypeId = Discover.ProfileType.UserFavourites,
                         PlaylistName = Discover.ProfileType.UserFavourites.ToString()
@@ -140,7 +140,7 @@ namespace Torrino.Shared.Player
                             // If the playlist has been changed add it to the list of dEvents awaiting synchronisation
                             if (PlayerFavoritesChanged)
                             {
-                                pl.Tracks.Add(i.Reference);
+                                favouritesPlaylist.Tracks.Add(i.Reference);
                             }
                         }
                         catch (Exception ex)
@@ -151,11 +151,11 @@ namespace Torrino.Shared.Player
 
                     if (PlayerFavoritesChanged)
                     {
-                        playListList.Add(pl);
+                        playListList.Add(favouritesPlaylist);
                     }
 
                     // Handle Exceptions
-                    var pl2 = new ZonePlaylist
+                    var disabledPlaylist = new ZonePlaylist
                     {
                         ProfileTypeId = Discover.ProfileType.UserDisabled,
                         PlaylistName = Discover.ProfileType.UserDisabled.ToString()
@@ -168,7 +168,7 @@ namespace Torrino.Shared.Player
                             // If the playlist has been changed add it to the list of dEvents awaiting synchronisation
                             if (PlayerDisabledChanged)
                             {
-                                pl2.Tracks.Add(i.Reference);
+                                disabledPlaylist.Tracks.Add(i.Reference);
                             }
                         }
                         catch (Exception ex)
@@ -179,11 +179,11 @@ namespace Torrino.Shared.Player
 
                     if (PlayerDisabledChanged)
                     {
-                        playListList.Add(pl2);
+                        playListList.Add(disabledPlaylist);
                     }
 
                     // Handle Skipped
-                    var pl3 = new ZonePlaylist
+                    var skippedPlaylist = new ZonePlaylist
                     {
                         ProfileTypeId = Discover.ProfileType.UserSkipped,
                         PlaylistName = Discover.ProfileType.UserSkipped.ToString()
@@ -196,7 +196,7 @@ namespace Torrino.Shared.Player
                             // If the playlist has been changed add it to the list of dEvents awaiting synchronisation
                             if (PlayerSkippedChanged)
                             {
-                                pl3.Tracks.Add(i.Reference);
+                                skippedPlaylist.Tracks.Add(i.Reference);
                             }
                         }
                         catch (Exception ex)
@@ -207,7 +207,7 @@ namespace Torrino.Shared.Player
 
                     if (PlayerSkippedChanged)
                     {
-                        playListList.Add(pl3);
+                        playListList.Add(skippedPlaylist);
                     }
                 }
             }
