@@ -137,13 +137,13 @@ namespace Torrino.Shared.Player
 
                 var createNewPlaylist = new ProfileItem() { PlaylistName = createNewPlaylistGuid };
 
-                var group2 = new PlaylistGroupItem() { Name = "User", PlaylistMode = PlaylistType.Event };
+                var userGroup = new PlaylistGroupItem() { Name = "User", PlaylistMode = PlaylistType.Event };
 
                 if (user != null)
                 {
                     // The group already references this list, so the create entry appended next
                     // also shows up in it.
-                    group2.Items = user;
+                    userGroup.Items = user;
 
                     if (user.Count == 0)
                     {
@@ -166,12 +166,12 @@ namespace Torrino.Shared.Player
                     {
                         // The new list holding only the create entry becomes the user group's items.
                         user = new List<ProfileItem>() { createNewPlaylist };
-                        group2.Items = user;
+                        userGroup.Items = user;
                     }
                 }
 
-                if (group2.Items.Count >= 1)
-                    list.Add(group2);
+                if (userGroup.Items.Count >= 1)
+                    list.Add(userGroup);
 
                 return list;
             }
