@@ -208,18 +208,6 @@ namespace Torrino.Shared.Device
                 string content = "#!/bin/sh" + "\n" +
                               "ifconfig eth0 | grep 'inet addr:' | cut -d: -f2 | awk '{ print $1}' >" + tmpFile2;
 
-                // The old result file is deleted first. Otherwise a script that fails or times out
-                // would leave the previous address to be read back.
-                if (File.Exists(tmpFile2))
-                {
-                    File.Delete(tmpFile2);
-                }
-
-                if (File.Exists(tmpFile))
-                {
-                    File.Delete(tmpFile);
-                }
-
                 using (var writer = new StreamWriter(tmpFile))
                 {
                     writer.Write(content);
@@ -246,16 +234,6 @@ namespace Torrino.Shared.Device
                     }
                 }
 
-                if (File.Exists(tmpFile2))
-                {
-                    File.Delete(tmpFile2);
-                }
-
-                if (File.Exists(tmpFile))
-                {
-                    File.Delete(tmpFile);
-                }
-
                 Directory.Delete(tmpFolder, true);
 
                 return data.Trim();
@@ -279,17 +257,6 @@ namespace Torrino.Shared.Device
                 string tmpFile2 = tmpFolder + "/disk";
                 string content = "#!/bin/sh" + "\n" +
                               "df | grep " + quotedDrive + " | awk '{ print $5}' >" + tmpFile2;
-
-                // Old output is removed first so that a failed run cannot return a stale result.
-                if (File.Exists(tmpFile2))
-                {
-                    File.Delete(tmpFile2);
-                }
-
-                if (File.Exists(tmpFile))
-                {
-                    File.Delete(tmpFile);
-                }
 
                 using (var writer = new StreamWriter(tmpFile))
                 {
@@ -327,16 +294,6 @@ namespace Torrino.Shared.Device
                 if (data.Contains("%")) //remove % encase it isn't removed by awk.;
                 {
                     data = data.Replace('%', ' ').Trim();
-                }
-
-                if (File.Exists(tmpFile2))
-                {
-                    File.Delete(tmpFile2);
-                }
-
-                if (File.Exists(tmpFile))
-                {
-                    File.Delete(tmpFile);
                 }
 
                 return data.Trim();
@@ -844,16 +801,6 @@ namespace Torrino.Shared.Device
                     "ifconfig>>" + tmpFile2 + "\n" +
                     "route>>" + tmpFile2 + "\n";
 
-                if (File.Exists(tmpFile2))
-                {
-                    File.Delete(tmpFile2);
-                }
-
-                if (File.Exists(tmpFile))
-                {
-                    File.Delete(tmpFile);
-                }
-
                 using (var writer = new StreamWriter(tmpFile))
                 {
                     writer.Write(content);
@@ -881,16 +828,6 @@ namespace Torrino.Shared.Device
                 }
 
                 Directory.Delete(tmpFolder, true);
-
-                if (File.Exists(tmpFile2))
-                {
-                    File.Delete(tmpFile2);
-                }
-
-                if (File.Exists(tmpFile))
-                {
-                    File.Delete(tmpFile);
-                }
 
                 return data.Trim();
             }
