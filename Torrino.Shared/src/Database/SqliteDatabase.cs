@@ -143,17 +143,9 @@ namespace Torrino.Shared.Database
 
                 using (SqliteDataReader dbReader = _dbCommand.ExecuteReader())
                 {
-                    // The first row is read. When there is no row, -1 is returned.
-                    if (!dbReader.Read())
-                    {
-                        LogWriter.WriteLine(ChannelIndex,"Database using normal generation.", LogMode.Information, SourceThread.Player);
-                        return -1;
-                    }
+                    var dailyId = dbReader.Read() ? dbReader["playlistid"].ToString() : null;
 
-                    var dailyId = dbReader["playlistid"].ToString();
-
-                    // A NULL or empty playlistid also returns -1, the same result as when no row
-                    // is found.
+                    // No row, or a NULL or empty playlistid, returns -1.
                     if (string.IsNullOrEmpty(dailyId))
                     {
                         LogWriter.WriteLine(ChannelIndex,"Database using normal generation.", LogMode.Information, SourceThread.Player);
