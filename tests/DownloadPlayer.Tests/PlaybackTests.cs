@@ -256,6 +256,32 @@ namespace DownloadPlayer.Tests
             PlayerFolder.Wait(() => File.ReadAllText(_control.Triggered).Contains(played), 10, "the trigger of " + played);
         }
     }
+    public class OnTheHourTests
+    {
+        [Fact]
+        public void AStreamGivesWayToTheTimetableOnTheHourAlsoAtMidnight()
+        {
+            using (var server = new StandInServer())
+            using (var player = new PlayerFolder(server))
+            {
+                player.Conf("Channel1.conf", "AUDIOCARD = Default DirectSound Device\r\nSTREAMINGURL = " + server.Url + "files/content/music/Alpha%20Band%20-%20First%20Song.wav\r\n");
+                // The player's clock (faketime) starts 90 s before midnight.
+                player.Start("-f \"@" + DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + " 23:58:30\" mono DownloadPlayer.exe --service", "", "faketime");
+                player.WaitForRemote();
+                JObject Status() => JObject.Parse(player.Remote("zone/1/command/Status"));
+                PlayerFolder.Wait(() => (double)Status()["NowPlaying"]["PositionInSeconds"] > 1, 60, "a playing track");
+                Assert.Equal("826", player.Remote("zone/1/command/StreamUrlNow"));
+                PlayerFolder.Wait(() => (string)Status()["NowPlaying"]["Artist"] == "Streaming [Live]", 20, "the stream");
+
+                Assert.Equal("811", player.Remote("zone/1/command/ResumeTimeTableOnHour"));
+                player.WaitForLog("Executing ResumeTimeTableOnHour", 10);
+                Assert.Contains(" 23:5", player.Log().Split('\n').First(l => l.Contains("Executing ResumeTimeTableOnHour")));
+                player.WaitForLog("Executing ResumeTimetable", 90);
+                PlayerFolder.Wait(() => (string)Status()["NowPlaying"]["Artist"] != "Streaming [Live]", 10, "the timetable's music");
+            }
+        }
+    }
+
     public class OutputTests
     {
         [Fact]

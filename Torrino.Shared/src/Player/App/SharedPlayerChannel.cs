@@ -172,6 +172,7 @@ namespace Torrino.Shared.Player.App
             {PlayerCommands.ShuffleFeatureArtist, typeof(PlaylistFeaturedArtist).FullName},
             {PlayerCommands.ShuffleBpm, typeof(PlaylistShuffleBpm).FullName},
             {PlayerCommands.ReturnToTimeTable, typeof(ReturnToTimeTable).FullName},
+            {PlayerCommands.ResumeTimetable, typeof(ReturnToTimeTable).FullName},
             {PlayerCommands.DeleteUserPlaylist, typeof(UserPlaylistDelete).FullName},
             {PlayerCommands.CreateUserPlaylist, typeof(UserPlaylistCreate).FullName},
             {PlayerCommands.SaveAppendPlaylist, typeof(UserPlaylistSave).FullName},
@@ -185,7 +186,7 @@ namespace Torrino.Shared.Player.App
             {PlayerCommands.Reinit, typeof(ReInitialise).FullName},
             {PlayerCommands.CheckForUpdates, typeof(CheckForInternetUpdates).FullName},
             {PlayerCommands.DownloadUpdatesNow, typeof(CheckForInternetUpdates).FullName},
-            {PlayerCommands.RefreshUserLists, typeof(LoadUserPlaylist).FullName},
+            {PlayerCommands.RefreshUserLists, typeof(LoadUserPlaylists).FullName},
             {PlayerCommands.ReloadChannelSettingsFromDisk, typeof(LoadChannelSettingsFromDisk).FullName},
             {PlayerCommands.SetAudioCard, typeof(SaveAudioVideo).FullName},
             {PlayerCommands.InterruptCameraPlayByFileName, typeof(InterruptCameraPlayFile).FullName},
@@ -1346,9 +1347,9 @@ namespace Torrino.Shared.Player.App
                 // non-first and clears Initalising.
                 PlayerInitRunFirstTime = true;
                 Initalising = false;
-                // This reads MusicTimeTable.PlayList unguarded. If Init returned before the
-                // timetable was created, this throws out of Init.
-                OnPlaylistChanged(new PlaylistEventArgs(MusicTimeTable.PlayList.ShortName, MusicTimeTable.PlayList.Items.Count));
+                // If Init returned before the timetable was created, there is no playlist to
+                // report.
+                if (MusicTimeTable?.PlayList != null) OnPlaylistChanged(new PlaylistEventArgs(MusicTimeTable.PlayList.ShortName, MusicTimeTable.PlayList.Items.Count));
             }
         }
 
@@ -2357,7 +2358,7 @@ namespace Torrino.Shared.Player.App
                 if (CheckTimedAdverts(timeNowInSeconds))
                 {
                     Play(CurrentTimedAdvert, CrossfadeInterrupt, PlaylistSource.Adverts);
-                    if(CurrentTimedAdvert.HasVideo) _visualTimeTableSecondary.CurrentItem = null;
+                    if(CurrentTimedAdvert.HasVideo && _visualTimeTableSecondary != null) _visualTimeTableSecondary.CurrentItem = null;
                     CurrentTimedAdvert = null;
                     return true;
                 }
@@ -2490,9 +2491,9 @@ namespace Torrino.Shared.Player.App
                 {
                     return;
                 }
-                // Fires on the first tick at or after NextHour. StreamUrlOnHour sets the current
-                // hour + 1, so at 23:xx it is 24, which the clock hour never reaches.
-                if (DateTime.Now.Hour < NextHour)
+                // Fires on the first tick in NextHour. StreamUrlOnHour sets the current hour + 1,
+                // so at 23:xx it is 24, which is hour 0 of the next day.
+                if (DateTime.Now.Hour != NextHour % 24)
                 {
                     return;
                 }
@@ -3748,6 +3749,7 @@ namespace Torrino.Shared.Player.App
                 {
                     var profile = new ProfileItem();
                     var playlist = command.GetParameter(0, "");
+                    profile.PlaylistName = playlist;
 
                     var loop = command.GetParameter(1, true);
                     var shuffle = command.GetParameter(2, true);
