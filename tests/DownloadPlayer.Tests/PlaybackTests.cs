@@ -115,8 +115,8 @@ namespace DownloadPlayer.Tests
     {
         public ControlFixture()
         {
-            Server = new StandInServer();
-            Player = new PlayerFolder(Server, general: "LOGLEVEL = 4\r\nAUTOCONFIGURE = False\r\n");
+            Server = new StandInServer(new Dictionary<string, string> { { "playlists.json", "[{\"ProfileTypeId\":5,\"PlaylistName\":\"Theirs\",\"PlaylistId\":9,\"Tracks\":[\"1\"]}]" } });
+            Player = new PlayerFolder(Server, general: "LOGLEVEL = 4\r\nAUTOCONFIGURE = False\r\nSYNCPLAYLISTS = True\r\n");
             Triggered = Player.File("triggered.txt");
             File.WriteAllText(Player.File("trigger.sh"), "#!/bin/sh\necho \"$@\" >> " + Triggered + "\n");
             System.Diagnostics.Process.Start("chmod", "+x " + Player.File("trigger.sh")).WaitForExit();
@@ -227,6 +227,10 @@ namespace DownloadPlayer.Tests
             PlayerFolder.Wait(() => Directory.Exists(_control.Player.File("playlists", "1", "Mine")), 10, "the user playlist");
             Assert.Equal("728", _control.Player.Post("zone/1/command/SaveUserPlaylist/Mine", "[\"1\",\"2\"]"));
             PlayerFolder.Wait(() => Directory.GetFiles(_control.Player.File("playlists", "1", "Mine")).Length > 0, 10, "the saved user playlist");
+            // The server's playlists arrive beside the user's own.
+            Assert.Equal("739", Command("SyncPlaylists"));
+            PlayerFolder.Wait(() => File.Exists(_control.Player.File("playlists", "1", "Theirs", "playlist")), 10, "the server's playlist");
+            Assert.True(Directory.Exists(_control.Player.File("playlists", "1", "Mine")));
             Assert.Equal("730", Command("DeleteUserPlaylist/Mine"));
             PlayerFolder.Wait(() => !Directory.Exists(_control.Player.File("playlists", "1", "Mine")), 10, "the deleted user playlist");
         }

@@ -976,17 +976,13 @@ namespace Torrino.Shared.Player
                                 }
                             }
                         }
-                        else
-                        {
-                            directory.Add(pllist);
-                        }
                     }
 
                     if (directory.Count >= 1)
                     {
                         foreach (var directoryName in directory)
                         {
-                            if (playlistDir != directoryName)
+                            if (Path.GetFullPath(playlistDir) != Path.GetFullPath(directoryName))
                             {
                                 LogWriter.WriteLine(ChannelIndex, "Removing User Playlist " + Path.GetFileNameWithoutExtension(directoryName), LogMode.Warning, SourceThread.Player);
                                 RemoveUserPlaylist(Path.GetFileNameWithoutExtension(directoryName));
