@@ -83,6 +83,10 @@ namespace DownloadPlayer.Tests
             Assert.Equal("101", _remote.Player.Remote("zone/1/command/Play"));
             Assert.Equal("800", _remote.Player.Post("zone/0/command/SetScreens", "[{\"Index\":2,\"Allocated\":2}]"));
             PlayerFolder.Wait(() => PlayerFolder.Read(_remote.Player.File("config", "Channel2.conf")).Contains("SCREENINDEX = 2\r"), 10, "the saved screen");
+            // Both zones show on screen 2, which Xvfb lacks: its one screen has no zone's audio or video.
+            var screen = JArray.Parse(_remote.Player.Remote("zone/1/command/GetScreens"))[1];
+            Assert.Equal(0, (int)screen["Allocated"]);
+            Assert.False((bool)screen["HasAudio"]);
 
             Assert.Contains("403 Forbidden: Failed to parse request.", Get("/v1/remote/zone/1/command/Status?0000000000", out var status));
             Assert.Equal(HttpStatusCode.Forbidden, status);

@@ -28,19 +28,18 @@ namespace Torrino.Shared.Video
                 bool local_HasAudio = false;
                 bool local_HasVideo = false;
                 // The loop starts at 1, so the channel at position 0 never counts toward
-                // allocation. After the loop the audio and video flags hold the last channel's
-                // settings whether or not that channel uses this screen. With one or no channels
-                // they stay false.
+                // allocation. The audio and video flags are set if any channel that uses this
+                // screen has them. A screen no channel uses has neither.
                 for (int c = 1; c < channels.Count; c++)
                 {
                     var channel = channels[c];
-                    local_HasAudio = channel.Settings.HasAudio;
-                    local_HasVideo = channel.Settings.HasVideo;
                     // Allocated becomes 1 if any channel other than the first names this screen.
                     // Several channels on the same screen still give 1, not a count.
                     if (channel.Settings.ScreenIndex == count)
                     {
                         allocated = 1;
+                        local_HasAudio |= channel.Settings.HasAudio;
+                        local_HasVideo |= channel.Settings.HasVideo;
                     }
                 }
                 videoOutputs.Add(new VideoOutput() { Index = count, Height = s.Bounds.Height, Width = s.Bounds.Width, Allocated = allocated, HasAudio = local_HasAudio, HasVideo = local_HasVideo });
