@@ -185,5 +185,38 @@ namespace DownloadPlayer.Tests
             Assert.Empty(scene.VisualObjectCollection);
             Assert.Null(scene.Find(Torrino.Shared.Video.VisualObjectType.Ticker));
         }
+
+        [Fact]
+        public void ASavedSceneLoadsBackAsItWasOnADecimalCommaMachine()
+        {
+            var file = Path.Combine(_root, "Saved.xml");
+            var scene = new Torrino.Shared.Video.VisualScene { Name = "Bar & Grill", Description = "Evening 50%" };
+            var panel = new System.Windows.Forms.Panel { Size = new System.Drawing.Size(800, 600) };
+            panel.Controls.Add(new Torrino.Shared.Video.VisualObject
+            {
+                VisualType = Torrino.Shared.Video.VisualObjectType.Ticker, Name = "Ticker1", Description = "News ticker", Device = "Speakers + Sub",
+                MeshFile = @"C:\Media\my mesh.x", RssSpeed = 1.5f, VisualFont = new System.Drawing.Font("Arial", 8.25f)
+            });
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                scene.Save(1, file, panel);
+                var loaded = new Torrino.Shared.Video.VisualScene();
+                loaded.Begin(1, file, new System.Drawing.Size(800, 600), false, Torrino.Shared.Video.VisualSceneTypes.Primary);
+                Assert.Equal("Bar & Grill", loaded.Name);
+                Assert.Equal("Evening 50%", loaded.Description);
+                var ticker = loaded.Find(Torrino.Shared.Video.VisualObjectType.Ticker);
+                Assert.Equal("News ticker", ticker.Description);
+                Assert.Equal("Speakers + Sub", ticker.Device);
+                Assert.Equal(@"C:\Media\my mesh.x", ticker.MeshFile);
+                Assert.Equal(1.5f, ticker.RssSpeed);
+                Assert.Equal(8.25f, ticker.Font.Size);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }

@@ -170,8 +170,8 @@ namespace Torrino.Shared.Video
                                         primarySceneSize.Width = Convert.ToInt32(node.Attributes["Width"].Value);
                                         primarySceneSize.Height = Convert.ToInt32(node.Attributes["Height"].Value);
                                         Size = new System.Drawing.Size(Convert.ToInt32(node.Attributes["Width"].Value), Convert.ToInt32(node.Attributes["Height"].Value));
-                                        Name = Convert.ToString(node.Attributes["Name"].Value);
-                                        Description = Convert.ToString(node.Attributes["Description"].Value);
+                                        Name = Convert.ToString(HttpUtility.UrlDecode(node.Attributes["Name"].Value));
+                                        Description = Convert.ToString(HttpUtility.UrlDecode(node.Attributes["Description"].Value));
                                         Duration = Convert.ToInt32(node.Attributes["Duration"].Value);
                                         Enabled = Convert.ToBoolean(node.Attributes["Enabled"].Value);
                                     }
@@ -204,9 +204,9 @@ namespace Torrino.Shared.Video
                                             vo.BackImage = Convert.ToString(HttpUtility.UrlDecode(tnode.Attributes["BackImage"].Value));
                                             vo.Rssurl = Convert.ToString(HttpUtility.UrlDecode(tnode.Attributes["RSSURL"].Value));
                                             vo.RssName = Convert.ToString(HttpUtility.UrlDecode(tnode.Attributes["RSSName"].Value));
-                                            // float.Parse uses the current culture, while Save
-                                            // writes this value with the invariant culture.
-                                            vo.RssSpeed = float.Parse(tnode.Attributes["RSSSpeed"].Value);
+                                            // Save writes this value with the invariant culture,
+                                            // so it is read back with the same culture.
+                                            vo.RssSpeed = float.Parse(tnode.Attributes["RSSSpeed"].Value, CultureInfo.InvariantCulture);
                                             // The type name is decoded and then parsed
                                             // case-insensitively. An unknown name yields
                                             // VisualObjectType.None.
@@ -239,7 +239,7 @@ namespace Torrino.Shared.Video
                                             vo.Pitch = (float)Convert.ToDouble(tnode.Attributes["Pitch"].Value);
                                             vo.Yaw = (float)Convert.ToDouble(tnode.Attributes["Yaw"].Value);
                                             vo.Roll = (float)Convert.ToDouble(tnode.Attributes["Roll"].Value);
-                                            vo.MeshFile = Convert.ToString(tnode.Attributes["MeshFile"].Value);
+                                            vo.MeshFile = Convert.ToString(HttpUtility.UrlDecode(tnode.Attributes["MeshFile"].Value));
                                             vo.SourceSize = new System.Drawing.Size(Convert.ToInt32(tnode.Attributes["SourceSizeX"].Value), Convert.ToInt32(tnode.Attributes["SourceSizeY"].Value));
                                             vo.AutoResizeFont = Convert.ToBoolean(tnode.Attributes["AutoResizeFont"].Value);
                                             // Convert the visualobject points, sizes and fonts to the active playing field if required.
@@ -538,8 +538,8 @@ namespace Torrino.Shared.Video
                 // A bold flag other than True or False, or a size that is not a number, throws,
                 // and the result falls back to Arial 48 regular.
                 if (Convert.ToBoolean(fontbold))
-                    return new System.Drawing.Font(fontname, (float)Convert.ToDouble(fontsize), System.Drawing.FontStyle.Bold);
-                return new System.Drawing.Font(fontname, (float)Convert.ToDouble(fontsize));
+                    return new System.Drawing.Font(fontname, (float)Convert.ToDouble(fontsize, CultureInfo.InvariantCulture), System.Drawing.FontStyle.Bold);
+                return new System.Drawing.Font(fontname, (float)Convert.ToDouble(fontsize, CultureInfo.InvariantCulture));
             }
             catch (Exception ex)
             {
@@ -875,10 +875,10 @@ namespace Torrino.Shared.Video
                                 // Most text is URL-encoded so quotes and ampersands cannot break
                                 // the attribute syntax. The font name, size and bold flag are
                                 // encoded together after "N=", so Begin must decode before
-                                // splitting them. RSSSpeed uses the invariant culture so the
-                                // decimal point stays a dot.
+                                // splitting them. RSSSpeed and the font size use the invariant
+                                // culture so the decimal point stays a dot.
                                 outFile.WriteLine(
-                                $"\t\t<visual ControlType=\"{vo.VisualType}\" ControlName=\"{HttpUtility.UrlEncode(vo.Name)}\" ControlDescription=\"{HttpUtility.UrlEncode(vo.Name)}\" LocationX=\"{vo.Location.X}\" LocationY=\"{vo.Location.Y}\" LocationZ=\"{vo.ZLocation}\" SizeX=\"{vo.Size.Width}\" SizeY=\"{vo.Size.Height}\" BackImage=\"{HttpUtility.UrlEncode(vo.BackImage)}\" RSSURL=\"{HttpUtility.UrlEncode(vo.Rssurl)}\" RSSName=\"{HttpUtility.UrlEncode(vo.RssName)}\" RSSSpeed=\"{HttpUtility.UrlEncode(vo.RssSpeed.ToString(CultureInfo.InvariantCulture))}\" TypeX=\"{vo.VisualType}\" Text=\"{HttpUtility.UrlEncode(vo.Text)}\" Justify=\"{vo.Justify}\" Channel=\"{vo.Channel}\" Device=\"{vo.Device}\" Mute=\"{vo.Mute}\" Video=\"{HttpUtility.UrlEncode(vo.Video)}\" URL=\"{HttpUtility.UrlEncode(vo.Url)}\" Forecolour=\"A={vo.ForeColor.A},R={vo.ForeColor.R},G={vo.ForeColor.G},B={vo.ForeColor.B}\" Backcolour=\"A={vo.BackColor.A},R={vo.BackColor.R},G={vo.BackColor.G},B={vo.BackColor.B}\" Font=\"N={HttpUtility.UrlEncode(vo.VisualFont.Name + ",S=" + vo.VisualFont.Size + ",B=" + vo.VisualFont.Bold)}\" Motion=\"{vo.Motion}\" RotationCentre=\"X={vo.RotationCentre.X},Y={vo.RotationCentre.Y}\" RotationAngle=\"{vo.RotationAngle}\" Transparent=\"{vo.Transparent}\" Yaw=\"{vo.Yaw}\" Pitch=\"{vo.Pitch}\" Roll=\"{vo.Roll}\" MeshFile=\"{HttpUtility.UrlEncode(vo.MeshFile)}\" SourceSizeX=\"{vo.SourceSize.Width}\" SourceSizeY=\"{vo.SourceSize.Height}\" AutoResizeFont=\"{vo.AutoResizeFont}\" />");
+                                $"\t\t<visual ControlType=\"{vo.VisualType}\" ControlName=\"{HttpUtility.UrlEncode(vo.Name)}\" ControlDescription=\"{HttpUtility.UrlEncode(vo.Description)}\" LocationX=\"{vo.Location.X}\" LocationY=\"{vo.Location.Y}\" LocationZ=\"{vo.ZLocation}\" SizeX=\"{vo.Size.Width}\" SizeY=\"{vo.Size.Height}\" BackImage=\"{HttpUtility.UrlEncode(vo.BackImage)}\" RSSURL=\"{HttpUtility.UrlEncode(vo.Rssurl)}\" RSSName=\"{HttpUtility.UrlEncode(vo.RssName)}\" RSSSpeed=\"{HttpUtility.UrlEncode(vo.RssSpeed.ToString(CultureInfo.InvariantCulture))}\" TypeX=\"{vo.VisualType}\" Text=\"{HttpUtility.UrlEncode(vo.Text)}\" Justify=\"{vo.Justify}\" Channel=\"{vo.Channel}\" Device=\"{HttpUtility.UrlEncode(vo.Device)}\" Mute=\"{vo.Mute}\" Video=\"{HttpUtility.UrlEncode(vo.Video)}\" URL=\"{HttpUtility.UrlEncode(vo.Url)}\" Forecolour=\"A={vo.ForeColor.A},R={vo.ForeColor.R},G={vo.ForeColor.G},B={vo.ForeColor.B}\" Backcolour=\"A={vo.BackColor.A},R={vo.BackColor.R},G={vo.BackColor.G},B={vo.BackColor.B}\" Font=\"N={HttpUtility.UrlEncode(vo.VisualFont.Name + ",S=" + vo.VisualFont.Size.ToString(CultureInfo.InvariantCulture) + ",B=" + vo.VisualFont.Bold)}\" Motion=\"{vo.Motion}\" RotationCentre=\"X={vo.RotationCentre.X},Y={vo.RotationCentre.Y}\" RotationAngle=\"{vo.RotationAngle}\" Transparent=\"{vo.Transparent}\" Yaw=\"{vo.Yaw}\" Pitch=\"{vo.Pitch}\" Roll=\"{vo.Roll}\" MeshFile=\"{HttpUtility.UrlEncode(vo.MeshFile)}\" SourceSizeX=\"{vo.SourceSize.Width}\" SourceSizeY=\"{vo.SourceSize.Height}\" AutoResizeFont=\"{vo.AutoResizeFont}\" />");
                             }
                         }
                     // The closing tags must match the start written above, or XmlDocument.Load
