@@ -30,15 +30,6 @@ namespace Torrino.Shared.Web.Api
             AppSettings = connectionSettings.Clone();
             if (header != null) AppSettings.AuthHeader = header;
             SourceThread = thread;
-            if (AppSettings.IgnoreCertificates)
-            {
-                ServicePointManager.ServerCertificateValidationCallback =
-                    delegate (object _, X509Certificate cert, X509Chain chain, SslPolicyErrors ssl)
-                    {
-                        return true;
-                    };
-
-            }
             if (!Initialized())
             {
                 LogWriter.WriteLine("WebApiClientBase Initialization failed, continue.", LogMode.Warning, SourceThread);
