@@ -32,6 +32,18 @@ namespace Torrino.Shared.Web.Clients
 
         private string CurlProxy { get; set; }
 
+        /// <summary>
+        /// The options that carry credentials (the proxy with its user, and the headers), in
+        /// curl's config format. curl reads them from its standard input (-K -), so they are not
+        /// shown on its command line.
+        /// </summary>
+        private string CurlConfig { get; set; } = "";
+
+        private static string ConfigOption(string name, string value)
+        {
+            return name + " = \"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"\n";
+        }
+
         public CurlClient(WebApiClientConnectionSettings connectionSettings, SourceThread thread)
         {
             Settings = connectionSettings.Clone();
@@ -104,10 +116,12 @@ namespace Torrino.Shared.Web.Clients
                     foreach (var header in headers)
                     {
                         if (header != null && !string.IsNullOrEmpty(header.Name))
-                            processInfo.Arguments += " -H " + QuoteArgument(header.Name + ": " + header.Key);
+                            CurlConfig += ConfigOption("header", header.Name + ": " + header.Key);
                     }
                 }
                 process = Process.Start(processInfo);
+                process.StandardInput.Write(CurlConfig);
+                process.StandardInput.Close();
 
                 try
                 {
@@ -260,11 +274,13 @@ namespace Torrino.Shared.Web.Clients
                 UseShellExecute = false
             };
 
-            startInfo.Arguments = startInfo.Arguments + Settings.ExternalDownloaderArgs + " ";
+            startInfo.Arguments = startInfo.Arguments + Settings.ExternalDownloaderArgs + " -K - ";
+            startInfo.RedirectStandardInput = true;
+            CurlConfig = "";
             //// Proxy server.
             if (!string.IsNullOrEmpty(Settings.ProxyServer))
             {
-                startInfo.Arguments = startInfo.Arguments + " --proxy " + CurlProxy;
+                CurlConfig += ConfigOption("proxy", CurlProxy);
             }
             startInfo.Arguments += " -f ";
             startInfo.Arguments += " -s ";
@@ -272,7 +288,7 @@ namespace Torrino.Shared.Web.Clients
                 startInfo.Arguments += " -k";
             startInfo.Arguments += " -H \"Content-Type: application/json; charset=utf-8\"";
             if (Settings.AuthHeader != null && !string.IsNullOrEmpty(Settings.AuthHeader.Name))
-                startInfo.Arguments += " -H \"" + Settings.AuthHeader.Name + ": " + Settings.AuthHeader.Key + "\"";
+                CurlConfig += ConfigOption("header", Settings.AuthHeader.Name + ": " + Settings.AuthHeader.Key);
             if (!string.IsNullOrEmpty(jsonBody))
             {
                 startInfo.Arguments = startInfo.Arguments + " -d " + QuoteArgument("@" + requestFile);
@@ -308,8 +324,12 @@ namespace Torrino.Shared.Web.Clients
                 }
                 string downloadParameter = " -o ";
                 // if there is some external downloader specified, let's check the parameters for it
+                CurlConfig = "";
                 if (Settings.AuthHeader != null && !string.IsNullOrEmpty(Settings.AuthHeader.Name))
-                    Settings.ExternalDownloaderArgs = " -H \"" + Settings.AuthHeader.Name + ": " + Settings.AuthHeader.Key + "\"";
+                {
+                    Settings.ExternalDownloaderArgs = "";
+                    CurlConfig += ConfigOption("header", Settings.AuthHeader.Name + ": " + Settings.AuthHeader.Key);
+                }
                 if (string.IsNullOrEmpty(Settings.ExternalDownloaderArgs))
                 {
                     Settings.ExternalDownloaderArgs += " -f -s ";
@@ -338,7 +358,7 @@ namespace Torrino.Shared.Web.Clients
                 // if there is a proxy server, use it
                 if (!string.IsNullOrEmpty(downloaderProxyUrl) && !Settings.ExternalDownloaderArgs.Contains(" --proxy "))
                 {
-                    Settings.ExternalDownloaderArgs += " --proxy " + downloaderProxyUrl;
+                    CurlConfig += ConfigOption("proxy", downloaderProxyUrl);
                 }
                 startInfo.FileName = Settings.ExternalDownloaderApp;
                 // there is an optional temp path for curl, that should be a tmpfs disk to avoid disk access
@@ -355,10 +375,14 @@ namespace Torrino.Shared.Web.Clients
                     startInfo.Arguments = Settings.ExternalDownloaderArgs + " " + QuoteArgument(sourceFileUrl) + downloadParameter +
                                           QuoteArgument(Path.Combine(destinationFolder, Path.GetFileName(sourceFileUrl)));
                 }
+                startInfo.Arguments += " -K -";
+                startInfo.RedirectStandardInput = true;
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process = Process.Start(startInfo);
+                process.StandardInput.Write(CurlConfig);
+                process.StandardInput.Close();
                 int timeout = StandardTimeOutMs;
                 if (destinationBytes >= LargeFileUpperLimit)
                 {
