@@ -7,8 +7,6 @@ using Torrino.Shared.Web.Interfaces;
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
 
 namespace Torrino.Shared.Web.Api
