@@ -114,14 +114,19 @@ namespace DownloadPlayer.Tests
             StartTests.X("key --window " + window + " n");
             _video.Player.WaitForLog("Executing Next", 20);
 
-            var size = StartTests.X("getwindowgeometry " + window);
-            StartTests.X("key --window " + window + " Return");
-            PlayerFolder.Wait(() => StartTests.X("getwindowgeometry " + window) != size, 20, "the smaller window");
-
+            // Under Xvfb a key sent after the display's resize now and then never reaches it, so
+            // Escape comes before Return, and Return goes to the restarted player.
+            var layouts = PlayerFolder.Occurrences(_video.Player.Log(), "Loaded OK Full Screen.xml");
             StartTests.X("key --window " + window + " Escape");
             Assert.True(_video.Terminal.WaitForExit(60000));
             _video.Start();
+            window = _video.Window();
             _video.Player.WaitForRemote(2);
+            _video.Player.WaitForLog("Loaded OK Full Screen.xml", 60, layouts + 1);
+
+            var size = StartTests.X("getwindowgeometry " + window);
+            StartTests.X("key --window " + window + " Return");
+            PlayerFolder.Wait(() => StartTests.X("getwindowgeometry " + window) != size, 20, "the smaller window");
         }
 
         [Fact]
