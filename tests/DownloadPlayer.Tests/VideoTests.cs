@@ -114,19 +114,25 @@ namespace DownloadPlayer.Tests
             StartTests.X("key --window " + window + " n");
             _video.Player.WaitForLog("Executing Next", 20);
 
-            // Under Xvfb a key sent after the display's resize now and then never reaches it, so
-            // Escape comes before Return, and Return goes to the restarted player.
-            var layouts = PlayerFolder.Occurrences(_video.Player.Log(), "Loaded OK Full Screen.xml");
-            StartTests.X("key --window " + window + " Escape");
-            Assert.True(_video.Terminal.WaitForExit(60000));
-            _video.Start();
-            window = _video.Window();
-            _video.Player.WaitForRemote(2);
-            _video.Player.WaitForLog("Loaded OK Full Screen.xml", 60, layouts + 1);
-
             var size = StartTests.X("getwindowgeometry " + window);
             StartTests.X("key --window " + window + " Return");
             PlayerFolder.Wait(() => StartTests.X("getwindowgeometry " + window) != size, 20, "the smaller window");
+
+            // Now and then Mono under Xvfb starts a player whose keyboard, for its whole run, turns
+            // no Escape into a character: the key comes down and no KeyPress follows. A player
+            // that stays is stopped, and another one is given the key.
+            for (var tries = 1; ; tries++)
+            {
+                StartTests.X("key --window " + window + " Escape");
+                if (_video.Terminal.WaitForExit(30000) || tries == 3) break;
+                foreach (var id in _video.Player.Running()) System.Diagnostics.Process.GetProcessById(id).Kill();
+                _video.Terminal.WaitForExit();
+                _video.Start();
+                window = _video.Window();
+                _video.Player.WaitForRemote();
+            }
+            Assert.True(_video.Terminal.HasExited);
+            _video.Start();
         }
 
         [Fact]
