@@ -133,6 +133,7 @@ namespace DownloadPlayer.Tests
             }
             Assert.True(_video.Terminal.HasExited);
             _video.Start();
+            _video.Player.WaitForRemote(2);
         }
 
         [Fact]
